@@ -1,0 +1,118 @@
+using System.Windows.Threading;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using System.IO.IsolatedStorage;
+
+namespace BelbeVik.Common
+{
+    /// <summary>
+    /// Base for view models that fetch text over HTTP and cache each response in isolated storage
+    /// as Cached\&lt;hash of URI&gt;.txt.
+    /// </summary>
+    public class HttpViewModelBase : ViewModelBase
+    {
+        private Dispatcher dispatcher;
+
+        public HttpViewModelBase(Dispatcher dispatcher)
+        {
+            this.Dispatcher = dispatcher;
+        }
+
+        public event EventHandler ViewModelComplete;
+
+        public Dispatcher Dispatcher
+        {
+            get
+            {
+                return this.dispatcher;
+            }
+            set
+            {
+                this.dispatcher = value;
+            }
+        }
+
+        protected virtual void GetHttpResponse(string uri, ProcessResponseDelegate processResponseDelegate, bool refresh, bool moveToFront)
+        {
+            // The file name comes from the URI's hash code, so different URIs with equal hash
+            // codes share one cache file.
+            String filename = String.Format("\\Cached\\{0}.txt", uri.GetHashCode());
+
+            // The cache is read when no refresh is asked for or when the network is down. With
+            // refresh and a network, the request always goes to the web. A missing file falls
+            // through to the web.
+            if (!refresh || !System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
+            {
+                if (IsolatedStorageHelper.FileExists(filename))
+                {
+                    // Cached contents are handed to the callback through the Dispatcher, never
+                    // directly.
+                    GetFileFromAppStorage(filename, (string contents) => { Dispatcher.BeginInvoke(processResponseDelegate, contents); });
+                    return;
+                }
+            }
+
+            HttpHelper.GetHttpResponseString(
+                uri,
+                new GetHttpResponseStringRequest
+                {
+                    Uri = uri,
+                    ProcessResponseCallback = processResponseDelegate,
+                    Callback = GetHttpResponseCompleted
+                },
+                Dispatcher, moveToFront);
+        }
+
+        /// <summary>
+        /// Static, so it is shared by every instance. It grows with each completed response,
+        /// duplicates included, and is never cleared.
+        /// </summary>
+        static List<String> requests = new List<String>();
+
+        public void GetHttpResponseCompleted(GetHttpResponseStringResult result)
+        {
+            // Only the first non-empty response per URI in the process is written to the cache.
+            // Later responses, refreshes included, are passed on but not saved.
+            if (!requests.Contains(result.Uri))
+            {
+                if (!String.IsNullOrEmpty(result.ResponseString))
+                {
+                    String filename = String.Format("\\Cached\\{0}.txt", result.Uri.GetHashCode());
+
+                    // The directory must exist before the first save into it.
+                    if (!IsolatedStorageHelper.ApplicationStorage.DirectoryExists("Cached"))
+                        IsolatedStorageHelper.ApplicationStorage.CreateDirectory("Cached");
+
+                    SaveFileToAppStorage(filename, result.ResponseString);
+                }
+            }
+
+            requests.Add(result.Uri);
+            // Runs for every result, even a null or empty response string.
+            result.ProcessResponseCallback(result.ResponseString);
+        }
+
+        protected virtual void GetFileFromAppStorage(string filename, GetFileContentFromIsolatedStorageDelegate callback)
+        {
+            IsolatedStorageHelper.GetFileContentFromIsolatedStorage(filename, callback);
+        }
+
+        protected virtual void SaveFileToAppStorage(string filename, string content)
+        {
+            IsolatedStorageHelper.SaveFileContentToIsolatedStorage(filename, content);
+        }
+
+        protected virtual void DeleteFileFromAppStorage(string filename)
+        {
+            IsolatedStorageHelper.DeleteFileFromIsolatedStorage(filename);
+        }
+
+        protected virtual void RaiseViewModelComplete()
+        {
+            if (this.ViewModelComplete != null)
+                this.ViewModelComplete(this, EventArgs.Empty);
+        }
+    }
+}
