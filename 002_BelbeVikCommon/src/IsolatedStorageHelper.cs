@@ -380,9 +380,6 @@ namespace BelbeVik.Common
                 {
                     ApplicationStorage.DeleteFile(data.Filename);
                 }
-                // This drops the whole queue entry for the filename, including any requests still
-                // waiting behind this delete.
-                processes.Remove(data.Filename);
             }
             catch (Exception) { }
         }
@@ -407,7 +404,7 @@ namespace BelbeVik.Common
             {
                 try
                 {
-                    directory.Filenames = ApplicationStorage.GetFileNames(directory.Path);
+                    directory.Filenames = ApplicationStorage.GetFileNames(directory.Path + "\\*");
                 }
                 catch (Exception) { }
             }
