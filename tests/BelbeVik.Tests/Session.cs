@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using BelbeVik.Collage;
+using BelbeVik.Common;
+using Microsoft.Phone.Controls;
+using StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BelbeVik.Tests
+{
+    /// <summary>
+    /// Starts each test as a new process of the app would start: a fresh device folder, the
+    /// project's static state as it is before first use, and the device reset.
+    /// </summary>
+    public static class Session
+    {
+        /// <summary>
+        /// A fresh device with nothing launched; returns its folder.
+        /// </summary>
+        public static string NewDevice()
+        {
+            Device.Reset();
+            Device.Folder = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Device.Folder);
+            ResetStatics();
+            // Pumping once makes the test's thread the phone's UI thread.
+            Device.RunUntilIdle();
+            return Device.Folder;
+        }
+
+        /// <summary>
+        /// A fresh device, then the app launched on its homepage.
+        /// </summary>
+        public static App Launch()
+        {
+            NewDevice();
+            return LaunchAgain();
+        }
+
+        /// <summary>
+        /// Launches the app on the current device folder, as a new process would.
+        /// </summary>
+        public static App LaunchAgain()
+        {
+            string folder = Device.Folder;
+            Device.Reset();
+            Device.Folder = folder;
+            ResetStatics();
+            var app = new App();
+            Device.Launch(app, "/MainPage.xaml");
+            return app;
+        }
+
+        /// <summary>
+        /// The page the frame shows now.
+        /// </summary>
+        public static T Page<T>() where T : class
+        {
+            return Device.Frame.Content as T;
+        }
+
+        /// <summary>
+        /// Every element of type T in the visual tree below the element, in tree order.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<T> Descendants<T>(DependencyObject element) where T : DependencyObject
+        {
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                var child = System.Windows.Media.VisualTreeHelper.GetChild(element, i);
+                if (child is T)
+                {
+                    yield return (T)child;
+                }
+                foreach (var descendant in Descendants<T>(child))
+                {
+                    yield return descendant;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A file of the phone's isolated storage, by its phone path.
+        /// </summary>
+        public static string StorePath(string phonePath)
+        {
+            return Path.Combine(Device.Folder, "IsolatedStore", phonePath.TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar));
+        }
+
+        /// <summary>
+        /// Writes a collage file into storage as the app saves one.
+        /// </summary>
+        public static void WriteCollage(string id, DateTime lastUpdated, string background, string items)
+        {
+            Directory.CreateDirectory(StorePath("Collages"));
+            File.WriteAllText(StorePath("Collages\\" + id), string.Format(
+                "<Artboard Id=\"{0}\" BackgroundName=\"{1}\" BackgroundPictureId=\"\" LastUpdated=\"{2:yyyy-MM-ddTHH:mm:ss}\"><Items>{3}</Items></Artboard>",
+                id, background, lastUpdated, items));
+        }
+
+        /// <summary>
+        /// The static fields of the app and the library with the values a new process starts with.
+        /// </summary>
+        private static readonly System.Collections.Generic.Dictionary<FieldInfo, object> initialValues = typeof(App).Assembly.GetTypes()
+            .Concat(typeof(ViewModelBase).Assembly.GetTypes())
+            .Where(t => !t.IsGenericTypeDefinition)
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            .Where(f => !f.IsLiteral && !f.IsInitOnly)
+            .ToDictionary(f => f, f => f.GetValue(null));
+
+        private static void ResetStatics()
+        {
+            foreach (var entry in initialValues)
+            {
+                if (entry.Value is System.Collections.IDictionary)
+                {
+                    ((System.Collections.IDictionary)entry.Key.GetValue(null)).Clear();
+                }
+                else if (entry.Value is System.Collections.IList)
+                {
+                    ((System.Collections.IList)entry.Key.GetValue(null)).Clear();
+                }
+                else
+                {
+                    entry.Key.SetValue(null, entry.Value);
+                }
+            }
+        }
+    }
+}
