@@ -323,6 +323,10 @@ namespace BelbeVik.Collage
             //Render to bitmap & save
             WriteableBitmap bitmap = new WriteableBitmap(Artboard, null);
             IsolatedStorageFile fs = IsolatedStorageFile.GetUserStoreForApplication();
+            if (!fs.DirectoryExists("Images"))
+            {
+                fs.CreateDirectory("Images");
+            }
             // The thumbnail file is named after the collage id, so saving again overwrites the
             // previous one.
             using (var stream = fs.OpenFile(string.Format(@"\Images\{0}_largeThumbnail.jpg", (ViewModel as ArtboardViewModel).Id), FileMode.OpenOrCreate))
