@@ -61,12 +61,20 @@ namespace Microsoft.Phone.Shell
         /// <summary>
         /// Never raised here: the device does not send the app to the background.
         /// </summary>
-        public event EventHandler<ActivatedEventArgs> Activated;
+        public event EventHandler<ActivatedEventArgs> Activated
+        {
+            add { }
+            remove { }
+        }
 
         /// <summary>
         /// Never raised here: the device does not send the app to the background.
         /// </summary>
-        public event EventHandler<DeactivatedEventArgs> Deactivated;
+        public event EventHandler<DeactivatedEventArgs> Deactivated
+        {
+            add { }
+            remove { }
+        }
 
         /// <summary>
         /// Raised by the device's back key on the first page.
