@@ -20,7 +20,7 @@ namespace BelbeVik.Tests
             Session.NewDevice();
             Session.WriteCollage("older", new DateTime(2020, 1, 1), "Black", string.Empty);
             Session.WriteCollage("newer", new DateTime(2021, 1, 1), "Blue", string.Empty);
-            Session.LaunchAgain();
+            Session.Start();
 
             var page = Session.Page<MainPage>();
             Assert.Equal(new[] { "newer", "older" }, HomepageViewModel.Instance.ArtboardViewModels.Select(a => a.Id).ToArray());
@@ -50,7 +50,7 @@ namespace BelbeVik.Tests
             Session.NewDevice();
             Session.WriteCollage("saved", new DateTime(2021, 5, 1), "Blue",
                 "<Item Id=\"note1\" IsNote=\"true\" Text=\"hello\" ZIndex=\"60\" Rotation=\"15\" ScaleX=\"1.5\" ScaleY=\"1.5\" X=\"100\" Y=\"200\" />");
-            Session.LaunchAgain();
+            Session.Start();
             Device.Tap(Session.Descendants<Button>((ItemsControl)Session.Page<MainPage>().FindName("CollagesList")).First());
 
             var view = Session.Page<ArtboardView>();

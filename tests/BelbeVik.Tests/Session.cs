@@ -39,21 +39,50 @@ namespace BelbeVik.Tests
         public static App Launch()
         {
             NewDevice();
-            return LaunchAgain();
+            return Start();
         }
 
         /// <summary>
-        /// Launches the app on the current device folder, as a new process would.
+        /// Launches the app on the device as it is now.
         /// </summary>
-        public static App LaunchAgain()
+        public static App Start()
         {
-            string folder = Device.Folder;
-            Device.Reset();
-            Device.Folder = folder;
-            ResetStatics();
             var app = new App();
             Device.Launch(app, "/MainPage.xaml");
             return app;
+        }
+
+        /// <summary>
+        /// Taps the current page's application bar menu item with that text.
+        /// </summary>
+        public static void Menu(string text)
+        {
+            var page = (Microsoft.Phone.Controls.PhoneApplicationPage)Device.Frame.Content;
+            Device.Click(page.ApplicationBar.MenuItems.Cast<Microsoft.Phone.Shell.ApplicationBarMenuItem>().Single(item => item.Text == text));
+        }
+
+        /// <summary>
+        /// A JPEG photo of that size, a colour gradient.
+        /// </summary>
+        public static MemoryStream Photo(int width, int height)
+        {
+            var pixels = new byte[width * height * 3];
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                pixels[i] = (byte)(i % 3 == 0 ? (i / 3) % width : (i % 3 == 1 ? (i / 3) / width : 200));
+            }
+            var stream = new MemoryStream();
+            new StbImageWriteSharp.ImageWriter().WriteJpg(pixels, width, height, StbImageWriteSharp.ColorComponents.RedGreenBlue, stream, 90);
+            stream.Position = 0;
+            return stream;
+        }
+
+        /// <summary>
+        /// The pixels of an image file in the device folder.
+        /// </summary>
+        public static StbImageSharp.ImageResult Image(string path)
+        {
+            return StbImageSharp.ImageResult.FromMemory(File.ReadAllBytes(path), StbImageSharp.ColorComponents.RedGreenBlue);
         }
 
         /// <summary>
