@@ -48,6 +48,10 @@ namespace StandIn
         /// </summary>
         public static void Tap(UIElement element)
         {
+            if (!Device.CanTouch(element))
+            {
+                return;
+            }
             Device.Run(delegate
             {
                 Device.TapGesture(element);
