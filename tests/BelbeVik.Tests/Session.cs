@@ -19,11 +19,20 @@ namespace BelbeVik.Tests
     /// </summary>
     public static class Session
     {
+        static Session()
+        {
+            // No test reaches a host outside this machine: the default proxy is a closed port here.
+            System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:9", true);
+        }
+
         /// <summary>
         /// A fresh device with nothing launched; returns its folder.
         /// </summary>
         public static string NewDevice()
         {
+            // The last app's requests end first, as its process would have ended them.
+            var requestsInProgress = typeof(HttpHelper).GetField("count", BindingFlags.Static | BindingFlags.NonPublic);
+            Device.RunUntil(() => (int)requestsInProgress.GetValue(null) == 0, TimeSpan.FromSeconds(10));
             Device.Reset();
             Device.Folder = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Device.Folder);
