@@ -45,7 +45,7 @@ namespace BelbeVik.Common
         /// </summary>
         public static void GetHttpResponseString(string uri, GetHttpResponseStringRequest request, Dispatcher dispatcher, bool moveToFront)
         {
-            if (!requestQueue.Contains(uri))
+            if (!requestQueue.Contains(uri) && !requests.ContainsKey(uri))
             {
                 if (moveToFront == true)
                 {
@@ -84,8 +84,8 @@ namespace BelbeVik.Common
                     count++;
 
                     var url = requestQueue[0];
-                    // The uri leaves the queue as it starts, so a new request for it while in
-                    // flight queues it again, and its callbacks fire with the current response.
+                    // The uri leaves the queue as it starts; a new request for it while in flight
+                    // is not queued again, and its callback fires with the current response.
                     requestQueue.Remove(url);
 
                     var request = HttpWebRequest.Create(url);
