@@ -99,7 +99,7 @@ namespace BelbeVik.Tests
         }
 
         [Fact]
-        public void L07_HttpViewModelBase_CachesTheFirstResponse_AndServesItWithTheServerStopped()
+        public void L07_HttpViewModelBase_CachesTheFirstResponse_AndServesItWithTheServerStoppedOrOffline()
         {
             Session.NewDevice();
             var viewModel = new CachingViewModel(new Border().Dispatcher);
@@ -109,7 +109,7 @@ namespace BelbeVik.Tests
             {
                 server.Files["/feed"] = Encoding.UTF8.GetBytes("feed text");
                 uri = server.Url("/feed");
-                viewModel.Get(uri, response => first = response);
+                viewModel.Get(uri, response => first = response, true);
                 Assert.True(Device.RunUntil(() => first != null, Wait));
                 Device.RunUntilIdle();
             }
@@ -117,9 +117,14 @@ namespace BelbeVik.Tests
             Assert.Equal("feed text", first);
             Assert.Equal("feed text", File.ReadAllText(Session.StorePath(string.Format("Cached\\{0}.txt", uri.GetHashCode()))));
             string second = null;
-            viewModel.Get(uri, response => second = response);
+            viewModel.Get(uri, response => second = response, false);
             Assert.True(Device.RunUntil(() => second != null, Wait));
             Assert.Equal("feed text", second);
+            Device.NetworkAvailable = false;
+            string offline = null;
+            viewModel.Get(uri, response => offline = response, true);
+            Assert.True(Device.RunUntil(() => offline != null, Wait));
+            Assert.Equal("feed text", offline);
         }
 
         [Fact]
@@ -145,9 +150,8 @@ namespace BelbeVik.Tests
         }
 
         [Fact]
-        public void L09_ImageHelper_Online_GivesTheUrisBitmap_AndCachesTheFile()
+        public void L09_ImageHelper_Online_GivesTheUrisBitmap_AndCachesTheFile_Offline_ReadsIt()
         {
-            // Only the online part: this machine has a network, so GetIsNetworkAvailable() is true.
             Session.NewDevice();
             byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
             using (var server = new Server())
@@ -162,6 +166,13 @@ namespace BelbeVik.Tests
                 Assert.True(Device.RunUntil(() => File.Exists(cached) && ImageHelper.CachingImagesInProgress.Count == 0, Wait));
                 Assert.Equal(png, File.ReadAllBytes(cached));
             }
+
+            Device.NetworkAvailable = false;
+            ImageSource offline = null;
+            ImageHelper.GetImageSource("http://127.0.0.1:9/photo.png", "photo.png", source => offline = source);
+            Assert.True(Device.RunUntil(() => offline != null, Wait));
+            Assert.Null(((BitmapImage)offline).UriSource);
+            Assert.Equal(1, ((BitmapImage)offline).PixelWidth);
         }
 
         private static int FreePort()
@@ -206,9 +217,9 @@ namespace BelbeVik.Tests
             {
             }
 
-            public void Get(string uri, ProcessResponseDelegate callback)
+            public void Get(string uri, ProcessResponseDelegate callback, bool refresh)
             {
-                this.GetHttpResponse(uri, callback, false, false);
+                this.GetHttpResponse(uri, callback, refresh, false);
             }
         }
 

@@ -17,6 +17,7 @@ namespace StandIn
         private static string folder;
         private static PhotoChooserTask waitingChooser;
         private static bool purchased;
+        private static bool offline;
 
         /// <summary>
         /// The device folder holding IsolatedStore/ and MediaLibrary/: the one set here, else the
@@ -96,13 +97,31 @@ namespace StandIn
         }
 
         /// <summary>
-        /// Clears what the services recorded: launched tasks, the waiting chooser, the purchase.
+        /// Whether the phone has a network connection (false as in airplane mode); true until set.
+        /// </summary>
+        public static bool NetworkAvailable
+        {
+            get
+            {
+                return !offline;
+            }
+
+            set
+            {
+                offline = !value;
+            }
+        }
+
+        /// <summary>
+        /// Clears what the services recorded: launched tasks, the waiting chooser, the purchase, the
+        /// network state.
         /// </summary>
         internal static void ResetServices()
         {
             launchedTasks.Clear();
             waitingChooser = null;
             purchased = false;
+            offline = false;
         }
 
         internal static void WaitForPhoto(PhotoChooserTask chooser)
