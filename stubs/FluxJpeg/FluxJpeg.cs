@@ -26,29 +26,13 @@ namespace FluxJpeg.Core
     /// </summary>
     public class Image
     {
-        private readonly ColorModel colorModel;
-        private readonly byte[][,] raster;
+        internal readonly ColorModel ColorModel;
+        internal readonly byte[][,] Raster;
 
         public Image(ColorModel cm, byte[][,] raster)
         {
-            this.colorModel = cm;
-            this.raster = raster;
-        }
-
-        internal ColorModel ColorModel
-        {
-            get
-            {
-                return this.colorModel;
-            }
-        }
-
-        internal byte[][,] Raster
-        {
-            get
-            {
-                return this.raster;
-            }
+            this.ColorModel = cm;
+            this.Raster = raster;
         }
     }
 }

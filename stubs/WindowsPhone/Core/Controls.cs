@@ -207,7 +207,6 @@ namespace System.Windows.Controls
     /// Shows content: an element as it is, anything else through ContentTemplate (or as text).
     /// Inside a template it shows the templated ContentControl's Content unless told otherwise.
     /// </summary>
-    [ContentProperty("Content")]
     public class ContentPresenter : FrameworkElement
     {
         public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter), new PropertyMetadata(null, Presenter_Changed));
@@ -298,25 +297,12 @@ namespace System.Windows.Controls
     [ContentProperty("Content")]
     public class UserControl : Control
     {
-        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(null, Content_Changed));
+        public static readonly DependencyProperty ContentProperty = DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(null, UIElement.Child_Changed));
 
         public UIElement Content
         {
             get { return (UIElement)this.GetValue(ContentProperty); }
             set { this.SetValue(ContentProperty, value); }
-        }
-
-        private static void Content_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            UserControl control = (UserControl)d;
-            if (e.OldValue != null)
-            {
-                control.RemoveVisualChild((UIElement)e.OldValue);
-            }
-            if (e.NewValue != null)
-            {
-                control.AddVisualChild((UIElement)e.NewValue, control.VisualChildren.Count);
-            }
         }
     }
 
@@ -363,7 +349,7 @@ namespace System.Windows.Controls
             TextBox textBox = (TextBox)d;
             if (textBox.TextChanged != null)
             {
-                textBox.TextChanged(textBox, new TextChangedEventArgs() { OriginalSource = textBox });
+                textBox.TextChanged(textBox, new TextChangedEventArgs());
             }
         }
 
@@ -376,12 +362,12 @@ namespace System.Windows.Controls
 
         internal override void RaiseLostFocus()
         {
+            base.RaiseLostFocus();
             BindingExpression expression = this.GetBindingExpression(TextProperty);
             if (expression != null && expression.ParentBinding.Mode == BindingMode.TwoWay)
             {
                 expression.UpdateSource();
             }
-            base.RaiseLostFocus();
         }
 
         protected override Size MeasureOverride(Size availableSize)
@@ -406,7 +392,6 @@ namespace System.Windows.Controls
     /// <summary>
     /// Shows text. Its size is a nominal 12 x 30 pixels a character (there is no font renderer).
     /// </summary>
-    [ContentProperty("Text")]
     public class TextBlock : FrameworkElement
     {
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(TextBlock), new PropertyMetadata(string.Empty));
@@ -440,29 +425,21 @@ namespace System.Windows.Controls
     }
 
     /// <summary>
-    /// Shows an image source, sized by its pixels and Stretch.
+    /// Shows an image source, sized by its pixels scaled uniformly to fit.
     /// </summary>
     public class Image : FrameworkElement
     {
         public static readonly DependencyProperty SourceProperty = DependencyProperty.Register("Source", typeof(ImageSource), typeof(Image), null);
-        public static readonly DependencyProperty StretchProperty = DependencyProperty.Register("Stretch", typeof(Stretch), typeof(Image), new PropertyMetadata(Stretch.Uniform));
 
         static Image()
         {
             SourceProperty.AffectsMeasure = true;
-            StretchProperty.AffectsMeasure = true;
         }
 
         public ImageSource Source
         {
             get { return (ImageSource)this.GetValue(SourceProperty); }
             set { this.SetValue(SourceProperty, value); }
-        }
-
-        public Stretch Stretch
-        {
-            get { return (Stretch)this.GetValue(StretchProperty); }
-            set { this.SetValue(StretchProperty, value); }
         }
 
         protected override Size MeasureOverride(Size availableSize)
@@ -484,30 +461,12 @@ namespace System.Windows.Controls
             }
             double width = bitmap.PixelWidth;
             double height = bitmap.PixelHeight;
-            Stretch stretch = this.Stretch;
-            if (stretch == Stretch.None || (double.IsInfinity(constraint.Width) && double.IsInfinity(constraint.Height)))
+            if (double.IsInfinity(constraint.Width) && double.IsInfinity(constraint.Height))
             {
                 return new Size(width, height);
             }
-            double scaleX = constraint.Width / width;
-            double scaleY = constraint.Height / height;
-            if (double.IsInfinity(scaleX))
-            {
-                scaleX = scaleY;
-            }
-            if (double.IsInfinity(scaleY))
-            {
-                scaleY = scaleX;
-            }
-            if (stretch == Stretch.Uniform)
-            {
-                scaleX = scaleY = Math.Min(scaleX, scaleY);
-            }
-            else if (stretch == Stretch.UniformToFill)
-            {
-                scaleX = scaleY = Math.Max(scaleX, scaleY);
-            }
-            return new Size(width * scaleX, height * scaleY);
+            double scale = Math.Min(constraint.Width / width, constraint.Height / height);
+            return new Size(width * scale, height * scale);
         }
     }
 
@@ -516,7 +475,7 @@ namespace System.Windows.Controls
     /// </summary>
     public class ListBox : ItemsControl
     {
-        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(ListBox), new PropertyMetadata(null, SelectedItem_Changed));
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register("SelectedItem", typeof(object), typeof(ListBox), null);
 
         public object SelectedItem
         {
@@ -542,7 +501,6 @@ namespace System.Windows.Controls
             {
                 container.Owner = this;
                 container.Item = item;
-                container.IsSelected = item != null && object.Equals(item, this.SelectedItem);
             }
         }
 
@@ -554,18 +512,6 @@ namespace System.Windows.Controls
                 this.SelectedItem = null;
             }
         }
-
-        private static void SelectedItem_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            foreach (DependencyObject container in ((ListBox)d).Containers)
-            {
-                ListBoxItem listBoxItem = container as ListBoxItem;
-                if (listBoxItem != null)
-                {
-                    listBoxItem.IsSelected = e.NewValue != null && object.Equals(listBoxItem.Item, e.NewValue);
-                }
-            }
-        }
     }
 
     /// <summary>
@@ -575,8 +521,6 @@ namespace System.Windows.Controls
     {
         internal ListBox Owner;
         internal object Item;
-
-        public bool IsSelected { get; set; }
 
         internal void Select()
         {
@@ -590,7 +534,7 @@ namespace System.Windows.Controls
     /// <summary>
     /// A check box.
     /// </summary>
-    public class CheckBox : ToggleButton
+    public class CheckBox : ButtonBase
     {
     }
 }
@@ -604,37 +548,12 @@ namespace System.Windows.Controls.Primitives
     {
         public event RoutedEventHandler Click;
 
-        protected virtual void OnClick()
+        internal void PerformClick()
         {
             if (this.Click != null)
             {
-                this.Click(this, new RoutedEventArgs() { OriginalSource = this });
+                this.Click(this, new RoutedEventArgs());
             }
-        }
-
-        internal void PerformClick()
-        {
-            this.OnClick();
-        }
-    }
-
-    /// <summary>
-    /// A button that turns IsChecked on and off when clicked.
-    /// </summary>
-    public class ToggleButton : ButtonBase
-    {
-        public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(ToggleButton), new PropertyMetadata(false));
-
-        public bool? IsChecked
-        {
-            get { return (bool?)this.GetValue(IsCheckedProperty); }
-            set { this.SetValue(IsCheckedProperty, value); }
-        }
-
-        protected override void OnClick()
-        {
-            this.IsChecked = this.IsChecked != true;
-            base.OnClick();
         }
     }
 }

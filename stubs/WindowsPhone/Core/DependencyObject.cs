@@ -59,11 +59,10 @@ namespace System.Windows
         private object defaultValue;
         private bool hasDefault;
 
-        private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata, bool attached)
+        private DependencyProperty(string name, Type propertyType, PropertyMetadata metadata, bool attached)
         {
             this.Name = name;
             this.PropertyType = propertyType;
-            this.OwnerType = ownerType;
             this.Metadata = metadata;
             this.IsAttached = attached;
             if (metadata != null && metadata.DefaultValue != null)
@@ -75,19 +74,17 @@ namespace System.Windows
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            return new DependencyProperty(name, propertyType, ownerType, typeMetadata, false);
+            return new DependencyProperty(name, propertyType, typeMetadata, false);
         }
 
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
         {
-            return new DependencyProperty(name, propertyType, ownerType, defaultMetadata, true);
+            return new DependencyProperty(name, propertyType, defaultMetadata, true);
         }
 
         internal string Name { get; private set; }
 
         internal Type PropertyType { get; private set; }
-
-        internal Type OwnerType { get; private set; }
 
         internal PropertyMetadata Metadata { get; private set; }
 
@@ -152,21 +149,6 @@ namespace System.Windows
             object old = this.GetValue(dp);
             this.values[dp] = value;
             this.Changed(dp, old, value, true);
-        }
-
-        public void ClearValue(DependencyProperty dp)
-        {
-            if (this.bindings != null && this.bindings.ContainsKey(dp))
-            {
-                this.bindings[dp].Detach();
-                this.bindings.Remove(dp);
-            }
-            if (this.values.ContainsKey(dp))
-            {
-                object old = this.GetValue(dp);
-                this.values.Remove(dp);
-                this.Changed(dp, old, this.GetValue(dp), false);
-            }
         }
 
         internal bool HasLocalValue(DependencyProperty dp)

@@ -143,7 +143,6 @@ namespace System.Windows
     /// </summary>
     public enum MessageBoxResult
     {
-        None = 0,
         OK = 1,
         Cancel = 2,
     }

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using System.Windows.Markup;
 
 namespace System.Windows.Controls
 {
@@ -95,7 +94,6 @@ namespace System.Windows.Controls
     /// <summary>
     /// Shows a list of items, each in a container made at once and hosted in the items panel.
     /// </summary>
-    [ContentProperty("Items")]
     public class ItemsControl : Control
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl), new PropertyMetadata(null, ItemsSource_Changed));
@@ -356,7 +354,7 @@ namespace System.Windows.Controls
     }
 
     /// <summary>
-    /// Finds the container of an item and the item of a container.
+    /// Finds the container of an item by its index.
     /// </summary>
     public class ItemContainerGenerator
     {
@@ -370,17 +368,6 @@ namespace System.Windows.Controls
         public DependencyObject ContainerFromIndex(int index)
         {
             return index >= 0 && index < this.owner.Containers.Count ? this.owner.Containers[index] : null;
-        }
-
-        public DependencyObject ContainerFromItem(object item)
-        {
-            return this.ContainerFromIndex(this.owner.Items.IndexOf(item));
-        }
-
-        public object ItemFromContainer(DependencyObject container)
-        {
-            int index = this.owner.Containers.IndexOf(container);
-            return index >= 0 ? this.owner.Items[index] : null;
         }
     }
 }

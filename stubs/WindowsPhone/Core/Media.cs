@@ -34,34 +34,11 @@ namespace System.Windows.Media
     }
 
     /// <summary>
-    /// Named colours.
-    /// </summary>
-    public static class Colors
-    {
-        public static Color Black
-        {
-            get { return Color.FromArgb(255, 0, 0, 0); }
-        }
-
-        public static Color White
-        {
-            get { return Color.FromArgb(255, 255, 255, 255); }
-        }
-
-        public static Color Transparent
-        {
-            get { return Color.FromArgb(0, 255, 255, 255); }
-        }
-    }
-
-    /// <summary>
     /// How content is stretched to fill its space.
     /// </summary>
     public enum Stretch
     {
-        None,
         Fill,
-        Uniform,
         UniformToFill,
     }
 
@@ -70,9 +47,7 @@ namespace System.Windows.Media
     /// </summary>
     public enum AlignmentX
     {
-        Left,
         Center,
-        Right,
     }
 
     /// <summary>
@@ -81,8 +56,6 @@ namespace System.Windows.Media
     public enum AlignmentY
     {
         Top,
-        Center,
-        Bottom,
     }
 
     /// <summary>
@@ -136,29 +109,14 @@ namespace System.Windows.Media
     }
 
     /// <summary>
-    /// Scale, rotation and translation about a centre, in one transform.
+    /// Scale, rotation and vertical translation, in one transform.
     /// </summary>
     public class CompositeTransform : Transform
     {
-        public static readonly DependencyProperty CenterXProperty = DependencyProperty.Register("CenterX", typeof(double), typeof(CompositeTransform), null);
-        public static readonly DependencyProperty CenterYProperty = DependencyProperty.Register("CenterY", typeof(double), typeof(CompositeTransform), null);
         public static readonly DependencyProperty ScaleXProperty = DependencyProperty.Register("ScaleX", typeof(double), typeof(CompositeTransform), new PropertyMetadata(1.0));
         public static readonly DependencyProperty ScaleYProperty = DependencyProperty.Register("ScaleY", typeof(double), typeof(CompositeTransform), new PropertyMetadata(1.0));
         public static readonly DependencyProperty RotationProperty = DependencyProperty.Register("Rotation", typeof(double), typeof(CompositeTransform), null);
-        public static readonly DependencyProperty TranslateXProperty = DependencyProperty.Register("TranslateX", typeof(double), typeof(CompositeTransform), null);
         public static readonly DependencyProperty TranslateYProperty = DependencyProperty.Register("TranslateY", typeof(double), typeof(CompositeTransform), null);
-
-        public double CenterX
-        {
-            get { return (double)this.GetValue(CenterXProperty); }
-            set { this.SetValue(CenterXProperty, value); }
-        }
-
-        public double CenterY
-        {
-            get { return (double)this.GetValue(CenterYProperty); }
-            set { this.SetValue(CenterYProperty, value); }
-        }
 
         public double ScaleX
         {
@@ -176,12 +134,6 @@ namespace System.Windows.Media
         {
             get { return (double)this.GetValue(RotationProperty); }
             set { this.SetValue(RotationProperty, value); }
-        }
-
-        public double TranslateX
-        {
-            get { return (double)this.GetValue(TranslateXProperty); }
-            set { this.SetValue(TranslateXProperty, value); }
         }
 
         public double TranslateY

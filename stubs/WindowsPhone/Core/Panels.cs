@@ -2,7 +2,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Markup;
-using System.Windows.Media;
 
 namespace System.Windows.Controls
 {
@@ -12,7 +11,6 @@ namespace System.Windows.Controls
     public enum Orientation
     {
         Vertical,
-        Horizontal,
     }
 
     /// <summary>
@@ -65,8 +63,6 @@ namespace System.Windows.Controls
     [ContentProperty("Children")]
     public class Panel : FrameworkElement
     {
-        public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(Brush), typeof(Panel), null);
-
         private readonly UIElementCollection children;
 
         public Panel()
@@ -77,12 +73,6 @@ namespace System.Windows.Controls
         public UIElementCollection Children
         {
             get { return this.children; }
-        }
-
-        public Brush Background
-        {
-            get { return (Brush)this.GetValue(BackgroundProperty); }
-            set { this.SetValue(BackgroundProperty, value); }
         }
 
         protected override Size MeasureOverride(Size availableSize)
@@ -155,54 +145,30 @@ namespace System.Windows.Controls
     }
 
     /// <summary>
-    /// Stacks its children vertically or horizontally.
+    /// Stacks its children vertically.
     /// </summary>
     public class StackPanel : Panel
     {
-        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(StackPanel), new PropertyMetadata(Orientation.Vertical));
-
-        static StackPanel()
-        {
-            OrientationProperty.AffectsMeasure = true;
-        }
-
-        public Orientation Orientation
-        {
-            get { return (Orientation)this.GetValue(OrientationProperty); }
-            set { this.SetValue(OrientationProperty, value); }
-        }
-
         protected override Size MeasureOverride(Size availableSize)
         {
-            bool vertical = this.Orientation == Orientation.Vertical;
-            Size childAvailable = vertical ? new Size(availableSize.Width, double.PositiveInfinity) : new Size(double.PositiveInfinity, availableSize.Height);
             double along = 0;
             double across = 0;
             foreach (UIElement child in this.Children)
             {
-                child.Measure(childAvailable);
-                along += vertical ? child.DesiredSize.Height : child.DesiredSize.Width;
-                across = Math.Max(across, vertical ? child.DesiredSize.Width : child.DesiredSize.Height);
+                child.Measure(new Size(availableSize.Width, double.PositiveInfinity));
+                along += child.DesiredSize.Height;
+                across = Math.Max(across, child.DesiredSize.Width);
             }
-            return vertical ? new Size(across, along) : new Size(along, across);
+            return new Size(across, along);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            bool vertical = this.Orientation == Orientation.Vertical;
             double offset = 0;
             foreach (UIElement child in this.Children)
             {
-                if (vertical)
-                {
-                    child.Arrange(new Rect(0, offset, Math.Max(finalSize.Width, child.DesiredSize.Width), child.DesiredSize.Height));
-                    offset += child.DesiredSize.Height;
-                }
-                else
-                {
-                    child.Arrange(new Rect(offset, 0, child.DesiredSize.Width, Math.Max(finalSize.Height, child.DesiredSize.Height)));
-                    offset += child.DesiredSize.Width;
-                }
+                child.Arrange(new Rect(0, offset, Math.Max(finalSize.Width, child.DesiredSize.Width), child.DesiredSize.Height));
+                offset += child.DesiredSize.Height;
             }
             return finalSize;
         }
@@ -215,59 +181,27 @@ namespace System.Windows.Controls
     {
         protected override Size MeasureOverride(Size availableSize)
         {
-            double width = 0;
-            double height = 0;
-            foreach (UIElement child in this.Children)
-            {
-                child.Measure(availableSize);
-                width = Math.Max(width, child.DesiredSize.Width);
-                height = Math.Max(height, child.DesiredSize.Height);
-            }
-            return new Size(width, height);
+            return MeasureOverlaid(this.Children, availableSize);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            foreach (UIElement child in this.Children)
-            {
-                child.Arrange(new Rect(0, 0, finalSize.Width, finalSize.Height));
-            }
-            return finalSize;
+            return ArrangeOverlaid(this.Children, finalSize);
         }
     }
 
     /// <summary>
-    /// Draws a background behind one child.
+    /// Holds one child.
     /// </summary>
     [ContentProperty("Child")]
     public class Border : FrameworkElement
     {
-        public static readonly DependencyProperty BackgroundProperty = DependencyProperty.Register("Background", typeof(Brush), typeof(Border), null);
-        public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Border), new PropertyMetadata(null, Child_Changed));
-
-        public Brush Background
-        {
-            get { return (Brush)this.GetValue(BackgroundProperty); }
-            set { this.SetValue(BackgroundProperty, value); }
-        }
+        public static readonly DependencyProperty ChildProperty = DependencyProperty.Register("Child", typeof(UIElement), typeof(Border), new PropertyMetadata(null, UIElement.Child_Changed));
 
         public UIElement Child
         {
             get { return (UIElement)this.GetValue(ChildProperty); }
             set { this.SetValue(ChildProperty, value); }
-        }
-
-        private static void Child_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            Border border = (Border)d;
-            if (e.OldValue != null)
-            {
-                border.RemoveVisualChild((UIElement)e.OldValue);
-            }
-            if (e.NewValue != null)
-            {
-                border.AddVisualChild((UIElement)e.NewValue, 0);
-            }
         }
     }
 }

@@ -74,33 +74,6 @@ namespace System.Windows
     }
 
     /// <summary>
-    /// Left, top, right and bottom lengths of a margin.
-    /// </summary>
-    public struct Thickness
-    {
-        public Thickness(double uniformLength)
-            : this(uniformLength, uniformLength, uniformLength, uniformLength)
-        {
-        }
-
-        public Thickness(double left, double top, double right, double bottom)
-        {
-            this.Left = left;
-            this.Top = top;
-            this.Right = right;
-            this.Bottom = bottom;
-        }
-
-        public double Left;
-
-        public double Top;
-
-        public double Right;
-
-        public double Bottom;
-    }
-
-    /// <summary>
     /// Whether an element is shown and takes part in layout.
     /// </summary>
     public enum Visibility
@@ -114,7 +87,6 @@ namespace System.Windows
     /// </summary>
     public class RoutedEventArgs : EventArgs
     {
-        public object OriginalSource { get; internal set; }
     }
 
     /// <summary>
@@ -123,17 +95,14 @@ namespace System.Windows
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     /// <summary>
-    /// The old and new size of an element whose size changed in layout.
+    /// The new size of an element whose size changed in layout.
     /// </summary>
     public class SizeChangedEventArgs : RoutedEventArgs
     {
-        internal SizeChangedEventArgs(Size previousSize, Size newSize)
+        internal SizeChangedEventArgs(Size newSize)
         {
-            this.PreviousSize = previousSize;
             this.NewSize = newSize;
         }
-
-        public Size PreviousSize { get; private set; }
 
         public Size NewSize { get; private set; }
     }

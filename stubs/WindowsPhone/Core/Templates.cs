@@ -1,6 +1,5 @@
 // Stand-in for Silverlight for Windows Phone: templates, styles and resource dictionaries of System.Windows.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Markup;
@@ -76,16 +75,6 @@ namespace System.Windows
     /// </summary>
     public class Setter : SetterBase
     {
-        public Setter()
-        {
-        }
-
-        public Setter(DependencyProperty property, object value)
-        {
-            this.Property = property;
-            this.Value = value;
-        }
-
         public DependencyProperty Property { get; set; }
 
         public object Value { get; set; }
@@ -101,19 +90,9 @@ namespace System.Windows
     /// <summary>
     /// Keyed resources of an element or the application.
     /// </summary>
-    public class ResourceDictionary : DependencyObject, IEnumerable<KeyValuePair<object, object>>
+    public class ResourceDictionary : DependencyObject
     {
         private readonly Dictionary<object, object> entries = new Dictionary<object, object>();
-
-        public int Count
-        {
-            get { return this.entries.Count; }
-        }
-
-        public ICollection<object> Keys
-        {
-            get { return this.entries.Keys; }
-        }
 
         public object this[object key]
         {
@@ -121,10 +100,6 @@ namespace System.Windows
             {
                 object value;
                 return this.entries.TryGetValue(key, out value) ? value : null;
-            }
-            set
-            {
-                this.entries[key] = value;
             }
         }
 
@@ -136,26 +111,6 @@ namespace System.Windows
         public bool Contains(object key)
         {
             return this.entries.ContainsKey(key);
-        }
-
-        public bool Remove(object key)
-        {
-            return this.entries.Remove(key);
-        }
-
-        public void Clear()
-        {
-            this.entries.Clear();
-        }
-
-        public IEnumerator<KeyValuePair<object, object>> GetEnumerator()
-        {
-            return this.entries.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return this.entries.GetEnumerator();
         }
     }
 }

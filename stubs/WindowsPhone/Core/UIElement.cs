@@ -117,7 +117,7 @@ namespace System.Windows
             }
             if (!old.Equals(this.RenderSize))
             {
-                LayoutManager.SizeChangedLater(this, old, this.RenderSize);
+                LayoutManager.SizeChangedLater(this, this.RenderSize);
             }
         }
 
@@ -151,11 +151,6 @@ namespace System.Windows
             LayoutManager.Pending = true;
         }
 
-        public void UpdateLayout()
-        {
-            LayoutManager.UpdateLayout();
-        }
-
         internal void AddVisualChild(UIElement child, int index)
         {
             if (child.VisualParent != null && child.VisualParent != this)
@@ -181,6 +176,22 @@ namespace System.Windows
             child.InheritedChanged(FrameworkElement.DataContextProperty, oldContext);
             child.MarkUnloaded();
             this.InvalidateMeasure();
+        }
+
+        /// <summary>
+        /// The change callback of a single child property (Border.Child, UserControl.Content): the old child leaves, the new one joins.
+        /// </summary>
+        internal static void Child_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            UIElement parent = (UIElement)d;
+            if (e.OldValue != null)
+            {
+                parent.RemoveVisualChild((UIElement)e.OldValue);
+            }
+            if (e.NewValue != null)
+            {
+                parent.AddVisualChild((UIElement)e.NewValue, parent.VisualChildren.Count);
+            }
         }
 
         internal void MarkUnloaded()
@@ -254,7 +265,7 @@ namespace System.Windows
         {
             if (this.GotFocus != null)
             {
-                this.GotFocus(this, new RoutedEventArgs() { OriginalSource = this });
+                this.GotFocus(this, new RoutedEventArgs());
             }
         }
 
@@ -262,7 +273,7 @@ namespace System.Windows
         {
             if (this.LostFocus != null)
             {
-                this.LostFocus(this, new RoutedEventArgs() { OriginalSource = this });
+                this.LostFocus(this, new RoutedEventArgs());
             }
         }
     }
@@ -276,7 +287,6 @@ namespace System.Windows
         public static readonly DependencyProperty WidthProperty = DependencyProperty.Register("Width", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty HeightProperty = DependencyProperty.Register("Height", typeof(double), typeof(FrameworkElement), new PropertyMetadata(double.NaN));
         public static readonly DependencyProperty MinHeightProperty = DependencyProperty.Register("MinHeight", typeof(double), typeof(FrameworkElement), new PropertyMetadata(0.0));
-        public static readonly DependencyProperty MarginProperty = DependencyProperty.Register("Margin", typeof(Thickness), typeof(FrameworkElement), null);
 
         private ResourceDictionary resources;
         private Size unclippedDesiredSize;
@@ -289,7 +299,6 @@ namespace System.Windows
             WidthProperty.AffectsMeasure = true;
             HeightProperty.AffectsMeasure = true;
             MinHeightProperty.AffectsMeasure = true;
-            MarginProperty.AffectsMeasure = true;
         }
 
         public event RoutedEventHandler Loaded;
@@ -320,12 +329,6 @@ namespace System.Windows
         {
             get { return (double)this.GetValue(MinHeightProperty); }
             set { this.SetValue(MinHeightProperty, value); }
-        }
-
-        public Thickness Margin
-        {
-            get { return (Thickness)this.GetValue(MarginProperty); }
-            set { this.SetValue(MarginProperty, value); }
         }
 
         public double ActualWidth
@@ -400,9 +403,22 @@ namespace System.Windows
 
         protected virtual Size MeasureOverride(Size availableSize)
         {
+            return MeasureOverlaid(this.VisualChildren, availableSize);
+        }
+
+        protected virtual Size ArrangeOverride(Size finalSize)
+        {
+            return ArrangeOverlaid(this.VisualChildren, finalSize);
+        }
+
+        /// <summary>
+        /// Children laid over each other (the plain default, and Grid's): each measured with all the space, the largest is the size.
+        /// </summary>
+        internal static Size MeasureOverlaid(IEnumerable<UIElement> children, Size availableSize)
+        {
             double width = 0;
             double height = 0;
-            foreach (UIElement child in this.VisualChildren)
+            foreach (UIElement child in children)
             {
                 child.Measure(availableSize);
                 width = Math.Max(width, child.DesiredSize.Width);
@@ -411,9 +427,9 @@ namespace System.Windows
             return new Size(width, height);
         }
 
-        protected virtual Size ArrangeOverride(Size finalSize)
+        internal static Size ArrangeOverlaid(IEnumerable<UIElement> children, Size finalSize)
         {
-            foreach (UIElement child in this.VisualChildren)
+            foreach (UIElement child in children)
             {
                 child.Arrange(new Rect(0, 0, finalSize.Width, finalSize.Height));
             }
@@ -427,30 +443,26 @@ namespace System.Windows
         internal override Size MeasureCore(Size availableSize)
         {
             this.BeforeMeasure();
-            Thickness margin = this.Margin;
-            double marginWidth = margin.Left + margin.Right;
-            double marginHeight = margin.Top + margin.Bottom;
             double minWidth;
             double maxWidth;
             double minHeight;
             double maxHeight;
             this.MinMax(out minWidth, out maxWidth, out minHeight, out maxHeight);
-            double width = Math.Max(minWidth, Math.Min(Math.Max(0, availableSize.Width - marginWidth), maxWidth));
-            double height = Math.Max(minHeight, Math.Min(Math.Max(0, availableSize.Height - marginHeight), maxHeight));
+            double width = Math.Max(minWidth, Math.Min(Math.Max(0, availableSize.Width), maxWidth));
+            double height = Math.Max(minHeight, Math.Min(Math.Max(0, availableSize.Height), maxHeight));
             Size desired = this.MeasureOverride(new Size(width, height));
             width = Math.Min(Math.Max(desired.Width, minWidth), maxWidth);
             height = Math.Min(Math.Max(desired.Height, minHeight), maxHeight);
             this.unclippedDesiredSize = new Size(width, height);
-            width = Math.Max(0, Math.Min(width + marginWidth, availableSize.Width));
-            height = Math.Max(0, Math.Min(height + marginHeight, availableSize.Height));
+            width = Math.Max(0, Math.Min(width, availableSize.Width));
+            height = Math.Max(0, Math.Min(height, availableSize.Height));
             return new Size(width, height);
         }
 
         internal override Size ArrangeCore(Rect finalRect)
         {
-            Thickness margin = this.Margin;
-            double slotWidth = Math.Max(0, finalRect.Width - margin.Left - margin.Right);
-            double slotHeight = Math.Max(0, finalRect.Height - margin.Top - margin.Bottom);
+            double slotWidth = Math.Max(0, finalRect.Width);
+            double slotHeight = Math.Max(0, finalRect.Height);
             double width = slotWidth;
             double height = slotHeight;
             if (double.IsInfinity(width))
@@ -471,8 +483,8 @@ namespace System.Windows
             Size arranged = this.ArrangeOverride(new Size(width, height));
             width = Math.Min(arranged.Width, maxWidth);
             height = Math.Min(arranged.Height, maxHeight);
-            double x = finalRect.X + margin.Left;
-            double y = finalRect.Y + margin.Top;
+            double x = finalRect.X;
+            double y = finalRect.Y;
             if (width < slotWidth)
             {
                 x += (slotWidth - width) / 2;
@@ -499,15 +511,15 @@ namespace System.Windows
         {
             if (this.Loaded != null)
             {
-                this.Loaded(this, new RoutedEventArgs() { OriginalSource = this });
+                this.Loaded(this, new RoutedEventArgs());
             }
         }
 
-        internal void RaiseSizeChanged(Size previousSize, Size newSize)
+        internal void RaiseSizeChanged(Size newSize)
         {
             if (this.SizeChanged != null)
             {
-                this.SizeChanged(this, new SizeChangedEventArgs(previousSize, newSize) { OriginalSource = this });
+                this.SizeChanged(this, new SizeChangedEventArgs(newSize));
             }
         }
     }
@@ -519,11 +531,11 @@ namespace System.Windows
     {
         internal static bool Pending;
         internal static bool TreeChanged;
-        private static readonly List<KeyValuePair<UIElement, Size[]>> sizeChanges = new List<KeyValuePair<UIElement, Size[]>>();
+        private static readonly List<KeyValuePair<UIElement, Size>> sizeChanges = new List<KeyValuePair<UIElement, Size>>();
 
-        internal static void SizeChangedLater(UIElement element, Size previousSize, Size newSize)
+        internal static void SizeChangedLater(UIElement element, Size newSize)
         {
-            sizeChanges.Add(new KeyValuePair<UIElement, Size[]>(element, new Size[] { previousSize, newSize }));
+            sizeChanges.Add(new KeyValuePair<UIElement, Size>(element, newSize));
             Pending = true;
         }
 
@@ -559,14 +571,14 @@ namespace System.Windows
                     root.Measure(new Size(VisualRoot.Width, VisualRoot.Height));
                     root.Arrange(new Rect(0, 0, VisualRoot.Width, VisualRoot.Height));
                 }
-                KeyValuePair<UIElement, Size[]>[] changes = sizeChanges.ToArray();
+                KeyValuePair<UIElement, Size>[] changes = sizeChanges.ToArray();
                 sizeChanges.Clear();
-                foreach (KeyValuePair<UIElement, Size[]> change in changes)
+                foreach (KeyValuePair<UIElement, Size> change in changes)
                 {
                     FrameworkElement element = change.Key as FrameworkElement;
                     if (element != null)
                     {
-                        element.RaiseSizeChanged(change.Value[0], change.Value[1]);
+                        element.RaiseSizeChanged(change.Value);
                     }
                 }
                 if (TreeChanged)

@@ -54,7 +54,6 @@ namespace System.Windows.Markup
     internal class XamlContext
     {
         internal object Component;
-        internal object NameScopeRoot;
         internal DependencyObject TemplatedParent;
         internal List<object> Stack = new List<object>();
     }
@@ -96,7 +95,6 @@ namespace System.Windows.Markup
             }
             XamlContext context = new XamlContext();
             context.Component = component;
-            context.NameScopeRoot = component;
             Build(document.Root, context, component);
         }
 
@@ -145,7 +143,6 @@ namespace System.Windows.Markup
                     instance = type == typeof(Style) && targetType != null ? new Style(ResolveTypeName(targetType.Value, element)) : Activator.CreateInstance(type);
                 }
                 context.Component = context.Component ?? instance;
-                context.NameScopeRoot = context.NameScopeRoot ?? instance;
                 context.Stack.Add(instance);
                 pushed = true;
                 foreach (XElement child in element.Elements().Where(e => e.Name.LocalName.EndsWith(".Resources")))
@@ -254,8 +251,7 @@ namespace System.Windows.Markup
             string name = attribute.Name.LocalName;
             if (name == "Name" && (attribute.Name.NamespaceName == XamlNamespace || instance is FrameworkElement))
             {
-                // FindName and GetTemplateChild look in the name scope, then for elements by Name.
-                NameScope.Register(context.NameScopeRoot, attribute.Value, instance);
+                // FindName and GetTemplateChild look for elements by Name.
                 if (instance is FrameworkElement)
                 {
                     ((FrameworkElement)instance).Name = attribute.Value;

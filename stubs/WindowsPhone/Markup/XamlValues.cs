@@ -13,8 +13,8 @@ using System.Xml.Linq;
 namespace System.Windows.Markup
 {
     /// <summary>
-    /// Turns attribute text into values: {Binding}, {StaticResource}, {TemplateBinding}, {x:Null}, {x:Type},
-    /// and text into numbers, enums, colours, brushes, thicknesses, points, uris, times, images and types.
+    /// Turns attribute text into values: {Binding}, {StaticResource}, {TemplateBinding},
+    /// and text into numbers, enums, colours, brushes, points, uris, times, images and types.
     /// </summary>
     internal static class XamlValues
     {
@@ -69,10 +69,6 @@ namespace System.Windows.Markup
                     Binding templateBinding = new Binding(positional ?? (string)named["Property"]);
                     templateBinding.Source = context.TemplatedParent;
                     return templateBinding;
-                case "Null":
-                    return null;
-                case "Type":
-                    return XamlLoader.ResolveTypeName(positional ?? (string)named["TypeName"], element);
             }
             throw new XamlParseException(string.Format("Unknown markup extension '{0}'.", text));
         }
@@ -170,12 +166,8 @@ namespace System.Windows.Markup
             }
             if (type.IsValueType)
             {
-                // Point "0.5,0.5", Size, Rect, Thickness "1" / "1,2" / "1,2,3,4": a constructor taking that many doubles.
+                // Point "0.5,0.5", Size, Rect: a constructor taking that many doubles.
                 object[] numbers = text.Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(n => (object)ParseDouble(n)).ToArray();
-                if (type == typeof(Thickness) && numbers.Length == 2)
-                {
-                    numbers = new object[] { numbers[0], numbers[1], numbers[0], numbers[1] };
-                }
                 ConstructorInfo numeric = type.GetConstructors().FirstOrDefault(c => c.GetParameters().Length == numbers.Length && c.GetParameters().All(p => p.ParameterType == typeof(double)));
                 if (numeric != null)
                 {

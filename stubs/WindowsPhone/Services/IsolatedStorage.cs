@@ -159,10 +159,6 @@ namespace System.IO.IsolatedStorage
     /// </summary>
     public class IsolatedStorageException : Exception
     {
-        public IsolatedStorageException()
-        {
-        }
-
         public IsolatedStorageException(string message)
             : base(message)
         {

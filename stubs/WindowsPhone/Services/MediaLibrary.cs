@@ -97,14 +97,6 @@ namespace Microsoft.Xna.Framework.Media
             this.pictures = pictures;
         }
 
-        public int Count
-        {
-            get
-            {
-                return this.pictures.Count;
-            }
-        }
-
         public IEnumerator<Picture> GetEnumerator()
         {
             return this.pictures.GetEnumerator();

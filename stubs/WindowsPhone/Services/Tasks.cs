@@ -11,7 +11,6 @@ namespace Microsoft.Phone.Tasks
     /// </summary>
     public enum TaskResult
     {
-        None,
         OK,
         Cancel
     }
@@ -21,10 +20,6 @@ namespace Microsoft.Phone.Tasks
     /// </summary>
     public class TaskEventArgs : EventArgs
     {
-        public TaskEventArgs()
-        {
-        }
-
         public TaskEventArgs(TaskResult taskResult)
         {
             this.TaskResult = taskResult;
@@ -38,10 +33,6 @@ namespace Microsoft.Phone.Tasks
     /// </summary>
     public class PhotoResult : TaskEventArgs
     {
-        public PhotoResult()
-        {
-        }
-
         public PhotoResult(TaskResult taskResult)
             : base(taskResult)
         {
@@ -108,8 +99,7 @@ namespace Microsoft.Phone.Tasks
     /// </summary>
     public enum MarketplaceContentType
     {
-        Applications = 1,
-        Music = 2
+        Applications = 1
     }
 
     /// <summary>

@@ -2,41 +2,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Windows.Markup;
 
 namespace Microsoft.Phone.Shell
 {
     /// <summary>
-    /// A page's application bar.
-    /// </summary>
-    public interface IApplicationBar
-    {
-        /// <summary>
-        /// Whether the bar is shown.
-        /// </summary>
-        bool IsVisible { get; set; }
-
-        /// <summary>
-        /// Whether the menu opens.
-        /// </summary>
-        bool IsMenuEnabled { get; set; }
-
-        /// <summary>
-        /// The icon buttons.
-        /// </summary>
-        IList Buttons { get; }
-
-        /// <summary>
-        /// The menu items.
-        /// </summary>
-        IList MenuItems { get; }
-    }
-
-    /// <summary>
     /// The bar at the bottom of a page: icon buttons and a menu.
     /// </summary>
-    [ContentProperty("Buttons")]
-    public class ApplicationBar : IApplicationBar
+    public class ApplicationBar
     {
         /// <summary>
         /// A visible, empty bar.
@@ -44,7 +16,6 @@ namespace Microsoft.Phone.Shell
         public ApplicationBar()
         {
             this.IsVisible = true;
-            this.IsMenuEnabled = true;
             this.Buttons = new List<object>();
             this.MenuItems = new List<object>();
         }
@@ -53,11 +24,6 @@ namespace Microsoft.Phone.Shell
         /// Whether the bar is shown.
         /// </summary>
         public bool IsVisible { get; set; }
-
-        /// <summary>
-        /// Whether the menu opens.
-        /// </summary>
-        public bool IsMenuEnabled { get; set; }
 
         /// <summary>
         /// The icon buttons (ApplicationBarIconButton).
@@ -76,14 +42,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBarMenuItem
     {
         /// <summary>
-        /// An enabled item.
-        /// </summary>
-        public ApplicationBarMenuItem()
-        {
-            this.IsEnabled = true;
-        }
-
-        /// <summary>
         /// Raised when the item is tapped.
         /// </summary>
         public event EventHandler Click;
@@ -93,14 +51,9 @@ namespace Microsoft.Phone.Shell
         /// </summary>
         public string Text { get; set; }
 
-        /// <summary>
-        /// Whether the item can be tapped.
-        /// </summary>
-        public bool IsEnabled { get; set; }
-
         internal void PerformClick()
         {
-            if (this.IsEnabled && this.Click != null)
+            if (this.Click != null)
             {
                 this.Click(this, EventArgs.Empty);
             }
@@ -108,13 +61,9 @@ namespace Microsoft.Phone.Shell
     }
 
     /// <summary>
-    /// An icon button of the application bar.
+    /// An icon button of the application bar: text and a click, like a menu item.
     /// </summary>
     public class ApplicationBarIconButton : ApplicationBarMenuItem
     {
-        /// <summary>
-        /// The icon's image.
-        /// </summary>
-        public Uri IconUri { get; set; }
     }
 }

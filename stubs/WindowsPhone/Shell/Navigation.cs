@@ -6,17 +6,6 @@ using Microsoft.Phone.Controls;
 namespace System.Windows.Navigation
 {
     /// <summary>
-    /// How a navigation came about.
-    /// </summary>
-    public enum NavigationMode
-    {
-        New,
-        Back,
-        Forward,
-        Refresh
-    }
-
-    /// <summary>
     /// Handles a frame's Navigated event.
     /// </summary>
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
@@ -36,14 +25,6 @@ namespace System.Windows.Navigation
         internal NavigationService(PhoneApplicationFrame frame)
         {
             this.frame = frame;
-        }
-
-        /// <summary>
-        /// Whether there is a page to go back to.
-        /// </summary>
-        public bool CanGoBack
-        {
-            get { return this.frame.CanGoBack; }
         }
 
         /// <summary>
@@ -84,29 +65,6 @@ namespace System.Windows.Navigation
     /// </summary>
     public class NavigationEventArgs : EventArgs
     {
-        /// <summary>
-        /// The page navigated to and its uri.
-        /// </summary>
-        public NavigationEventArgs(object content, Uri uri)
-        {
-            this.Content = content;
-            this.Uri = uri;
-        }
-
-        /// <summary>
-        /// The page navigated to.
-        /// </summary>
-        public object Content { get; private set; }
-
-        /// <summary>
-        /// The uri navigated to.
-        /// </summary>
-        public Uri Uri { get; private set; }
-
-        /// <summary>
-        /// New for Navigate, Back for GoBack.
-        /// </summary>
-        public NavigationMode NavigationMode { get; internal set; }
     }
 
     /// <summary>
@@ -114,22 +72,6 @@ namespace System.Windows.Navigation
     /// </summary>
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri, Exception exception)
-        {
-            this.Uri = uri;
-            this.Exception = exception;
-        }
-
-        /// <summary>
-        /// The uri that could not be navigated to.
-        /// </summary>
-        public Uri Uri { get; private set; }
-
-        /// <summary>
-        /// Why.
-        /// </summary>
-        public Exception Exception { get; private set; }
-
         /// <summary>
         /// True keeps the failure from going to the app's UnhandledException.
         /// </summary>

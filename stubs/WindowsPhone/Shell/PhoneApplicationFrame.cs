@@ -95,7 +95,7 @@ namespace Microsoft.Phone.Controls
             {
                 page.Orientation = orientation;
                 this.SizeRoot(orientation);
-                page.RaiseOrientationChanged(new OrientationChangedEventArgs(orientation));
+                page.RaiseOrientationChanged(new OrientationChangedEventArgs());
             }
         }
 
@@ -117,12 +117,12 @@ namespace Microsoft.Phone.Controls
             }
             catch (TargetInvocationException e)
             {
-                this.Fail(source, e.InnerException);
+                this.Fail(e.InnerException);
                 return;
             }
             catch (Exception e)
             {
-                this.Fail(source, e);
+                this.Fail(e);
                 return;
             }
 
@@ -136,11 +136,10 @@ namespace Microsoft.Phone.Controls
             }
             page.NavigationService = this.navigationService;
             page.NavigationContext = new NavigationContext(values);
-            page.Source = source;
 
             PhoneApplicationPage left = this.CurrentPage;
             this.pages.Add(page);
-            this.Show(page, left, NavigationMode.New);
+            this.Show(page, left);
         }
 
         private void GoBackNow()
@@ -151,7 +150,7 @@ namespace Microsoft.Phone.Controls
             }
             PhoneApplicationPage left = this.CurrentPage;
             this.pages.RemoveAt(this.pages.Count - 1);
-            this.Show(this.CurrentPage, left, NavigationMode.Back);
+            this.Show(this.CurrentPage, left);
         }
 
         /// <summary>
@@ -177,10 +176,9 @@ namespace Microsoft.Phone.Controls
             return (PhoneApplicationPage)Activator.CreateInstance(type);
         }
 
-        private void Show(PhoneApplicationPage page, PhoneApplicationPage left, NavigationMode mode)
+        private void Show(PhoneApplicationPage page, PhoneApplicationPage left)
         {
-            NavigationEventArgs args = new NavigationEventArgs(page, page.Source);
-            args.NavigationMode = mode;
+            NavigationEventArgs args = new NavigationEventArgs();
             if (left != null)
             {
                 left.RaiseNavigatedFrom(args);
@@ -208,9 +206,9 @@ namespace Microsoft.Phone.Controls
         /// <summary>
         /// Raises NavigationFailed; unhandled, the exception goes on to the app's UnhandledException as on the phone.
         /// </summary>
-        private void Fail(Uri source, Exception exception)
+        private void Fail(Exception exception)
         {
-            NavigationFailedEventArgs args = new NavigationFailedEventArgs(source, exception);
+            NavigationFailedEventArgs args = new NavigationFailedEventArgs();
             if (this.NavigationFailed != null)
             {
                 this.NavigationFailed(this, args);

@@ -12,13 +12,11 @@ namespace Microsoft.Phone.Controls
     /// </summary>
     public enum PageOrientation
     {
-        None = 0,
         Portrait = 1,
         Landscape = 2,
         PortraitUp = 5,
         PortraitDown = 9,
-        LandscapeLeft = 18,
-        LandscapeRight = 34
+        LandscapeLeft = 18
     }
 
     /// <summary>
@@ -27,27 +25,14 @@ namespace Microsoft.Phone.Controls
     public enum SupportedPageOrientation
     {
         Portrait = 1,
-        Landscape = 2,
         PortraitOrLandscape = 3
     }
 
     /// <summary>
-    /// The orientation a page was turned to.
+    /// A page was turned.
     /// </summary>
     public class OrientationChangedEventArgs : EventArgs
     {
-        /// <summary>
-        /// Holds the new orientation.
-        /// </summary>
-        public OrientationChangedEventArgs(PageOrientation orientation)
-        {
-            this.Orientation = orientation;
-        }
-
-        /// <summary>
-        /// The new orientation.
-        /// </summary>
-        public PageOrientation Orientation { get; private set; }
     }
 
     /// <summary>
@@ -87,12 +72,7 @@ namespace Microsoft.Phone.Controls
         /// <summary>
         /// The page's application bar, or null.
         /// </summary>
-        public IApplicationBar ApplicationBar { get; set; }
-
-        /// <summary>
-        /// The uri the page was navigated to with.
-        /// </summary>
-        internal Uri Source { get; set; }
+        public ApplicationBar ApplicationBar { get; set; }
 
         /// <summary>
         /// Called when the page becomes the frame's page.

@@ -8,7 +8,6 @@ namespace Microsoft.Phone.Shell
     /// </summary>
     public enum IdleDetectionMode
     {
-        Enabled,
         Disabled
     }
 

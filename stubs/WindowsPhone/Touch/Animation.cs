@@ -4,12 +4,11 @@ using System;
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Markup;
 
 namespace System.Windows
 {
     /// <summary>
-    /// A path to a property: "ScaleX", "(Canvas.Left)", "(UIElement.Projection).(PlaneProjection.RotationX)".
+    /// A path to one property: "ScaleX", "(Canvas.Left)".
     /// </summary>
     public class PropertyPath
     {
@@ -21,88 +20,34 @@ namespace System.Windows
         public string Path { get; private set; }
 
         /// <summary>
-        /// Sets the property the path names on the target: each step is a dependency property (an attached one
-        /// written "(Owner.Name)") or else a CLR property; the steps before the last lead to the object to set.
+        /// Sets the property the path names on the target: a dependency property (an attached one written
+        /// "(Owner.Name)") or else a CLR property.
         /// </summary>
         internal void SetValue(object target, object value)
         {
-            string[] steps = PropertyPath.Split(this.Path);
-            object current = target;
-            for (int i = 0; i < steps.Length; i++)
+            string step = this.Path.Trim('(', ')', ' ');
+            int dot = step.LastIndexOf('.');
+            string name = step.Substring(dot + 1);
+            Type owner = dot > 0 ? PropertyPath.FindType(step.Substring(0, dot)) : target.GetType();
+            FieldInfo field = owner == null ? null : owner.GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
+            DependencyProperty dp = field == null ? null : field.GetValue(null) as DependencyProperty;
+            PropertyInfo property = dp == null ? target.GetType().GetProperty(name) : null;
+            if (dp != null && target is DependencyObject)
             {
-                string step = steps[i].Trim('(', ')', ' ');
-                int dot = step.LastIndexOf('.');
-                string name = step.Substring(dot + 1);
-                Type owner = dot > 0 ? PropertyPath.FindType(current, step.Substring(0, dot)) : current.GetType();
-                FieldInfo field = owner == null ? null : owner.GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
-                DependencyProperty dp = field == null ? null : field.GetValue(null) as DependencyProperty;
-                PropertyInfo property = dp == null ? current.GetType().GetProperty(name) : null;
-                bool last = i == steps.Length - 1;
-                if (dp != null && current is DependencyObject)
-                {
-                    if (last)
-                    {
-                        ((DependencyObject)current).SetValue(dp, value);
-                        return;
-                    }
-                    current = ((DependencyObject)current).GetValue(dp);
-                }
-                else if (property != null)
-                {
-                    if (last)
-                    {
-                        property.SetValue(current, value, null);
-                        return;
-                    }
-                    current = property.GetValue(current, null);
-                }
-                else
-                {
-                    current = null;
-                }
-                if (current == null)
-                {
-                    throw new InvalidOperationException(string.Format("Cannot resolve TargetProperty {0} on {1}.", this.Path, target.GetType().Name));
-                }
+                ((DependencyObject)target).SetValue(dp, value);
+            }
+            else if (property != null)
+            {
+                property.SetValue(target, value, null);
+            }
+            else
+            {
+                throw new InvalidOperationException(string.Format("Cannot resolve TargetProperty {0} on {1}.", this.Path, target.GetType().Name));
             }
         }
 
-        private static string[] Split(string path)
+        private static Type FindType(string name)
         {
-            Collection<string> steps = new Collection<string>();
-            int depth = 0;
-            int start = 0;
-            for (int i = 0; i < path.Length; i++)
-            {
-                if (path[i] == '(')
-                {
-                    depth++;
-                }
-                else if (path[i] == ')')
-                {
-                    depth--;
-                }
-                else if (path[i] == '.' && depth == 0)
-                {
-                    steps.Add(path.Substring(start, i - start));
-                    start = i + 1;
-                }
-            }
-            steps.Add(path.Substring(start));
-            string[] result = new string[steps.Count];
-            steps.CopyTo(result, 0);
-            return result;
-        }
-
-        private static Type FindType(object current, string name)
-        {
-            for (Type type = current.GetType(); type != null; type = type.BaseType)
-            {
-                if (type.Name == name)
-                {
-                    return type;
-                }
-            }
             foreach (Type type in typeof(PropertyPath).Assembly.GetExportedTypes())
             {
                 if (type.Name == name)
@@ -144,7 +89,6 @@ namespace System.Windows.Media.Animation
     /// A group of animations with their targets. Begin sets each target to its animation's final value at once
     /// and raises Completed through the dispatcher.
     /// </summary>
-    [ContentProperty("Children")]
     public class Storyboard : Timeline
     {
         private static readonly DependencyProperty TargetProperty = DependencyProperty.RegisterAttached("Target", typeof(DependencyObject), typeof(Storyboard), null);
@@ -206,7 +150,6 @@ namespace System.Windows.Media.Animation
     /// <summary>
     /// Animates a double through key frames; it ends at the value of its latest key frame.
     /// </summary>
-    [ContentProperty("KeyFrames")]
     public class DoubleAnimationUsingKeyFrames : Timeline
     {
         private readonly DoubleKeyFrameCollection keyFrames = new DoubleKeyFrameCollection();
@@ -256,8 +199,6 @@ namespace System.Windows.Media.Animation
     public enum EasingMode
     {
         EaseOut,
-        EaseIn,
-        EaseInOut,
     }
 
     /// <summary>

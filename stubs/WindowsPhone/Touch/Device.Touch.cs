@@ -130,7 +130,6 @@ namespace StandIn
         /// </summary>
         private static void Manipulations(UIElement element, RoutedEventArgs e)
         {
-            e.OriginalSource = element;
             for (UIElement target = element; target != null; target = target.VisualParent)
             {
                 target.RaiseManipulation(e);
