@@ -42,12 +42,12 @@ namespace BelbeVik.Collage
 		private ObservableCollection<CollageItem> items = new ObservableCollection<CollageItem>();
 		/// <summary>
 		/// Load runs from the constructor, so every instance created by the homepage list reads its
-		/// file from storage.
+		/// file from storage; the artboard page also restores the Active file.
 		/// </summary>
-		public ArtboardViewModel(string id)
+		public ArtboardViewModel(string id, bool restoreActive = true)
         {
             this.Id = id;
-            this.Load();
+            this.Load(restoreActive);
         }
         
 		public ObservableCollection<CollageItem> Items
@@ -230,7 +230,7 @@ namespace BelbeVik.Collage
 			return collageXml.ToString();
         }
 
-        public void Load()
+        public void Load(bool restoreActive = true)
         {
 			// Make sure collages folder exists.
 			var storage = IsolatedStorageFile.GetUserStoreForApplication();
@@ -239,9 +239,9 @@ namespace BelbeVik.Collage
 				storage.CreateDirectory("Collages");
             }
 
-			// The Active file wins over the collage's own file whenever it exists, whichever Id
-			// this instance was created with.
-			string filename = string.Format("\\Collages\\{0}", "Active");
+			// When restoring, the Active file (the work in progress) wins over the collage's own
+			// file whenever it exists, whichever Id this instance was created with.
+			string filename = string.Format("\\Collages\\{0}", restoreActive ? "Active" : Id);
 			if (!storage.FileExists(filename))
             {
 				filename = string.Format("\\Collages\\{0}", Id);

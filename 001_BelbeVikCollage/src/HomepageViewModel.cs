@@ -66,10 +66,8 @@ namespace BelbeVik.Collage
 						{
 							if (filename != "Active")
 							{
-								// Each constructor loads its own file, but Load prefers the Active
-								// file when it exists, so every entry may read the in-progress
-								// data.
-								artboards.Add(new ArtboardViewModel(filename));
+								// Each entry loads its own file, never the in-progress data.
+								artboards.Add(new ArtboardViewModel(filename, false));
 							}
 						}
 					}

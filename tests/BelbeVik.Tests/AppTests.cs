@@ -29,6 +29,31 @@ namespace BelbeVik.Tests
         }
 
         [Fact]
+        public void C01_Relaunch_AfterACollageLeftUnsaved_ListsEachCollageFromItsOwnFile()
+        {
+            Session.NewDevice();
+            Session.WriteCollage("garden", DateTime.Today.AddDays(-1), "Green", string.Empty);
+            Session.WriteCollage("kitchen", new DateTime(2026, 3, 2), "White",
+                "<Item Id=\"note1\" IsNote=\"true\" Text=\"eggs\" ZIndex=\"60\" Rotation=\"0\" ScaleX=\"1\" ScaleY=\"1\" X=\"100\" Y=\"200\" />");
+            Session.Start();
+            Device.Tap(Session.Descendants<Button>((ItemsControl)Session.Page<MainPage>().FindName("CollagesList")).Last());
+            var note = Session.Descendants<ManipulationContentControl>((UIElement)Session.Page<ArtboardView>().FindName("Artboard")).Single();
+            Device.Tap(note);
+            Device.Drag(note, 30, 15);
+            Session.Menu("return to main");
+            Device.Back();
+            Assert.True(System.IO.File.Exists(Session.StorePath("Collages\\Active")));
+
+            Session.Restart();
+            var collages = HomepageViewModel.Instance.ArtboardViewModels;
+            Assert.Equal(new[] { "garden", "kitchen" }, collages.Select(a => a.Id).ToArray());
+            Assert.Equal(new[] { DateTime.Today.AddDays(-1), new DateTime(2026, 3, 2) }, collages.Select(a => a.LastUpdated).ToArray());
+            Assert.Equal(new[] { "Green", "White" }, collages.Select(a => a.Background.Name).ToArray());
+            Assert.Empty(collages[0].Items);
+            Assert.Equal("eggs", ((Note)Assert.Single(collages[1].Items)).Text);
+        }
+
+        [Fact]
         public void C02_NewCollage_OpensAFittedCorkboard()
         {
             Session.Launch();

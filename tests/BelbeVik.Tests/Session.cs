@@ -30,16 +30,32 @@ namespace BelbeVik.Tests
         /// </summary>
         public static string NewDevice()
         {
-            // The last app's requests end first, as its process would have ended them.
+            End();
+            Device.Folder = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Device.Folder);
+            return Device.Folder;
+        }
+
+        /// <summary>
+        /// Ends the app and launches it again on the same device, as a new process.
+        /// </summary>
+        public static App Restart()
+        {
+            End();
+            return Start();
+        }
+
+        /// <summary>
+        /// Ends the last app as its process would end: its requests done, the device and the statics reset.
+        /// </summary>
+        private static void End()
+        {
             var requestsInProgress = typeof(HttpHelper).GetField("count", BindingFlags.Static | BindingFlags.NonPublic);
             Device.RunUntil(() => (int)requestsInProgress.GetValue(null) == 0, TimeSpan.FromSeconds(10));
             Device.Reset();
-            Device.Folder = Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Device.Folder);
             ResetStatics();
             // Pumping once makes the test's thread the phone's UI thread.
             Device.RunUntilIdle();
-            return Device.Folder;
         }
 
         /// <summary>
