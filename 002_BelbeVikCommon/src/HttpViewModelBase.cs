@@ -38,7 +38,7 @@ namespace BelbeVik.Common
         {
             // The file name comes from the URI's hash code, so different URIs with equal hash
             // codes share one cache file.
-            String filename = String.Format("\\Cached\\{0}.txt", uri.GetHashCode());
+            String filename = String.Format("\\Cached\\{0}.txt", GetStableHashCode(uri));
 
             // The cache is read when no refresh is asked for or when the network is down. With
             // refresh and a network, the request always goes to the web. A missing file falls
@@ -79,7 +79,7 @@ namespace BelbeVik.Common
             {
                 if (!String.IsNullOrEmpty(result.ResponseString))
                 {
-                    String filename = String.Format("\\Cached\\{0}.txt", result.Uri.GetHashCode());
+                    String filename = String.Format("\\Cached\\{0}.txt", GetStableHashCode(result.Uri));
 
                     // The directory must exist before the first save into it.
                     if (!IsolatedStorageHelper.ApplicationStorage.DirectoryExists("Cached"))
@@ -92,6 +92,20 @@ namespace BelbeVik.Common
             requests.Add(result.Uri);
             // Runs for every result, even a null or empty response string.
             result.ProcessResponseCallback(result.ResponseString);
+        }
+
+        /// <summary>
+        /// The same number for the same text in every run, so a cache file is found again after a
+        /// restart (a string's own hash code differs from one process to the next).
+        /// </summary>
+        private static int GetStableHashCode(string text)
+        {
+            int hash = 17;
+            foreach (char character in text)
+            {
+                hash = unchecked(hash * 31 + character);
+            }
+            return hash;
         }
 
         protected virtual void GetFileFromAppStorage(string filename, GetFileContentFromIsolatedStorageDelegate callback)

@@ -115,7 +115,7 @@ namespace BelbeVik.Tests
             }
 
             Assert.Equal("feed text", first);
-            Assert.Equal("feed text", File.ReadAllText(Session.StorePath(string.Format("Cached\\{0}.txt", uri.GetHashCode()))));
+            Assert.Equal("feed text", File.ReadAllText(Assert.Single(Directory.GetFiles(Session.StorePath("Cached")))));
             string second = null;
             viewModel.Get(uri, response => second = response, false);
             Assert.True(Device.RunUntil(() => second != null, Wait));
@@ -125,6 +125,20 @@ namespace BelbeVik.Tests
             viewModel.Get(uri, response => offline = response, true);
             Assert.True(Device.RunUntil(() => offline != null, Wait));
             Assert.Equal("feed text", offline);
+        }
+
+        [Fact]
+        public void L07_HttpViewModelBase_AfterARestart_ServesTheCachedResponseOffline()
+        {
+            Session.NewDevice();
+            // Cached by an earlier run: the file's name for this uri is the same in every run.
+            Directory.CreateDirectory(Session.StorePath("Cached"));
+            File.WriteAllText(Session.StorePath("Cached\\1648768306.txt"), "cached feed");
+            Device.NetworkAvailable = false;
+            string offline = null;
+            new CachingViewModel(new Border().Dispatcher).Get("http://127.0.0.1:9/feed", response => offline = response, true);
+            Assert.True(Device.RunUntil(() => offline != null, Wait));
+            Assert.Equal("cached feed", offline);
         }
 
         [Fact]
