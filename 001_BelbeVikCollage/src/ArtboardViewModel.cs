@@ -241,8 +241,8 @@ namespace BelbeVik.Collage
 
 			// When restoring, the Active file (the work in progress) wins over the collage's own
 			// file whenever it exists, whichever Id this instance was created with.
-			string filename = string.Format("\\Collages\\{0}", restoreActive ? "Active" : Id);
-			if (!storage.FileExists(filename))
+			string filename = string.Format("\\Collages\\{0}", "Active");
+			if (!restoreActive || !storage.FileExists(filename))
             {
 				filename = string.Format("\\Collages\\{0}", Id);
             }
