@@ -82,8 +82,8 @@ namespace BelbeVik.Collage
         }
 
 		/// <summary>
-		/// New collages go to the top; an existing entry is only told to refresh its picture and
-		/// date bindings.
+		/// New collages go to the top; an existing entry stays where it is, takes the saved date and
+		/// is told to refresh its picture and date bindings.
 		/// </summary>
 		public void SaveArtboard(ArtboardViewModel artboard)
 		{
@@ -93,6 +93,8 @@ namespace BelbeVik.Collage
 				if (currentArtboard.Id == artboard.Id)
                 {
 					artboardFound = true;
+					currentArtboard.LastUpdated = artboard.LastUpdated;
+					currentArtboard.RaiseItemChanged();
 					break;
                 }
             }
@@ -100,10 +102,6 @@ namespace BelbeVik.Collage
 			if (!artboardFound)
 			{
 				this.ArtboardViewModels.Insert(0, artboard);
-			}
-			else
-			{
-				artboard.RaiseItemChanged();
 			}
 
 			this.RaisePropertyChanged("ArtboardViewModels");

@@ -98,6 +98,23 @@ namespace BelbeVik.Tests
         }
 
         [Fact]
+        public void C09_SaveCollage_OpenedFromTheHomepage_ShowsItsNewDateInItsListedPlace()
+        {
+            Session.NewDevice();
+            Session.WriteCollage("garden", DateTime.Today.AddDays(-1), "Green", string.Empty);
+            Session.WriteCollage("kitchen", new DateTime(2026, 3, 2), "White", string.Empty);
+            Session.Start();
+            var list = (ItemsControl)Session.Page<MainPage>().FindName("CollagesList");
+            Device.Tap(Session.Descendants<Button>(list).Last());
+            Session.Menu("add note");
+            Session.Menu("save");
+            Session.Menu("return to main");
+
+            Assert.Equal(new[] { "garden", "kitchen" }, HomepageViewModel.Instance.ArtboardViewModels.Select(a => a.Id).ToArray());
+            Assert.Equal(new[] { "Yesterday", "Today" }, Session.Descendants<TextBlock>(list).Select(t => t.Text).ToArray());
+        }
+
+        [Fact]
         public void C11_Export_IsForPurchasedAppsOnly()
         {
             Session.Launch();
