@@ -281,8 +281,8 @@ namespace BelbeVik.Collage
 
                     BackgroundItem newBackground = new BackgroundItem { PictureId = id, Name = "Custom Background" };
                     // At most one custom background is kept, always at index 0; choosing another
-                    // deletes the old photo and replaces that entry.
-                    if ((ViewModel as ArtboardViewModel).Background.Name == "Custom Background")
+                    // deletes the old photo and replaces that entry, even while a preset is chosen.
+                    if ((ViewModel as ArtboardViewModel).Backgrounds[0].Name == "Custom Background")
                     {
                         PhotoHelper.DeletePhoto((ViewModel as ArtboardViewModel).Backgrounds[0].PictureId);
                         (ViewModel as ArtboardViewModel).Backgrounds.Remove((ViewModel as ArtboardViewModel).Backgrounds[0]);
@@ -329,7 +329,7 @@ namespace BelbeVik.Collage
             }
             // The thumbnail file is named after the collage id, so saving again overwrites the
             // previous one.
-            using (var stream = fs.OpenFile(string.Format(@"\Images\{0}_largeThumbnail.jpg", (ViewModel as ArtboardViewModel).Id), FileMode.OpenOrCreate))
+            using (var stream = fs.OpenFile(string.Format(@"\Images\{0}_largeThumbnail.jpg", (ViewModel as ArtboardViewModel).Id), FileMode.Create))
             {
                 int one = 250;
                 // Height is 80% of width: 250 wide gives 200 high.

@@ -189,7 +189,7 @@ namespace BelbeVik.Collage
 
 		/// <summary>
 		/// Appends the photo id to the UnsavedPhotos XML list, creating the list when the file is
-		/// absent.
+		/// absent or unreadable.
 		/// </summary>
 		public void AddUnsavedPhoto(string id)
 		{
@@ -215,6 +215,9 @@ namespace BelbeVik.Collage
                 }
                 catch (Exception)
                 {
+                    // An unreadable list, such as one cut short by an interrupted write, starts
+                    // again empty so the photo is still tracked.
+                    unsavedPicturesXml = XDocument.Parse("<Pictures />");
                 }
             }
 			else

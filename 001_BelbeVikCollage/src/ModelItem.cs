@@ -32,7 +32,7 @@ namespace BelbeVik.Collage
 		public override bool Equals(object obj)
 		{
 			var modelItem = obj as ModelItem;
-			if (modelItem != null)
+			if (modelItem != null && !string.IsNullOrEmpty(this.Id))
 			{
 				// Two items with the same Id are equal whatever their other values, so
 				// ObservableCollection.Remove matches by Id.

@@ -40,6 +40,8 @@ namespace BelbeVik.Tests
             Session.Menu("add photo");
             Device.CancelChooser();
             Assert.Empty(collage.Items);
+            // A list cut short by an interrupted write.
+            File.WriteAllText(Session.StorePath("UnsavedPhotos"), "<Pictures><Picture Id=");
 
             var picture = AddPhoto(collage, 800, 1200);
 
@@ -60,6 +62,8 @@ namespace BelbeVik.Tests
             Device.Tap((UIElement)view.FindName("PickBackgroundButton"));
             Device.ChoosePhoto(Session.Photo(300, 200));
             string first = collage.Background.PictureId;
+            // A preset chosen in between still leaves the earlier own photo to be replaced.
+            Device.Tap(Session.Descendants<ListBoxItem>((UIElement)view.FindName("BackgroundsList")).Single(i => ((BackgroundItem)i.Content).Name == "Blue"));
             Device.Tap((UIElement)view.FindName("PickBackgroundButton"));
             Device.ChoosePhoto(Session.Photo(200, 300));
 
