@@ -86,16 +86,16 @@ namespace BelbeVik.Common
                 {
                     var x = XDocument.Parse(result.ResponseString);
                     // Descendants() takes nested elements at any depth, not just direct children.
-                    // The query is deferred: attributes are read and new ApplicationAdvert objects
-                    // are built each time Adverts is enumerated, not here inside the try.
-                    Adverts = from advert in x.Element("Adverts").Descendants()
+                    // The list is built here inside the try, so an element lacking an attribute
+                    // leaves Adverts unchanged instead of failing when a binding enumerates it.
+                    Adverts = (from advert in x.Element("Adverts").Descendants()
                               select new ApplicationAdvert
                               {
                                   Name = advert.Attribute("Name").Value,
                                   ImageUrl = advert.Attribute("ImageUrl").Value,
                                   WebUrl = advert.Attribute("WebUrl").Value,
                                   MarketplaceId = advert.Attribute("MarketplaceId").Value
-                              };
+                              }).ToList();
                 }
                 catch (Exception)
                 {

@@ -50,9 +50,12 @@ namespace BelbeVik.Common
 
         void panStoryboard_Completed(object sender, EventArgs e)
         {
-            // Setting SelectedIndex runs UpdateSelectedIndex, which resets ScrollPosition to 0 and
-            // reassigns the three items, so the animated offset is replaced by the new page at
-            // rest.
+            // Stopping releases the animated ScrollPosition, which would otherwise hold its end
+            // value over every later local one. It then rests at 0, also when the release snapped
+            // back, and setting SelectedIndex runs UpdateSelectedIndex, which reassigns the three
+            // items, so the new page is shown at rest.
+            panStoryboard.Stop();
+            ScrollPosition = 0;
             SelectedIndex = nextIndex;
             // isAnimating is cleared one rendered frame later rather than here, so a touch that
             // lands in the same frame as the index swap is still ignored.
@@ -261,11 +264,10 @@ namespace BelbeVik.Common
                     else
                     {
                         // A release pages forward if the drag went left more than half the control
-                        // width, or if it was a leftward flick whose final X velocity is below
-                        // 1500. That velocity is negative for a leftward flick, so the test is
-                        // usually true.
+                        // width, or if it was a leftward flick faster than 1500 (its X velocity is
+                        // negative, so below -1500), mirroring the rightward test.
                         if (-e.TotalManipulation.Translation.X > this.ActualWidth / 2 ||
-                            (e.TotalManipulation.Translation.X < 0 && e.IsInertial && e.FinalVelocities.LinearVelocity.X < 1500))
+                            (e.TotalManipulation.Translation.X < 0 && e.IsInertial && e.FinalVelocities.LinearVelocity.X < -1500))
                         {
                             nextIndex = SelectedIndex + 1;
                             panKeyFrame.Value = -ItemWidth;
@@ -313,7 +315,7 @@ namespace BelbeVik.Common
                 {
                     // full speed - do swipes however the user wants them
                     if (-e.TotalManipulation.Translation.X > this.ActualWidth / 2 ||
-                        (e.TotalManipulation.Translation.X < 0 && e.IsInertial && e.FinalVelocities.LinearVelocity.X < 1500))
+                        (e.TotalManipulation.Translation.X < 0 && e.IsInertial && e.FinalVelocities.LinearVelocity.X < -1500))
                     {
                         // nextIndex can reach Items.Count here; SelectedIndex_Changed wraps that
                         // back to 0.

@@ -54,6 +54,8 @@ namespace BelbeVik.Common
                 }
             }
 
+            // The response of this fetch is saved again, so a refresh replaces the cached copy.
+            requests.RemoveAll(request => request == uri);
             HttpHelper.GetHttpResponseString(
                 uri,
                 new GetHttpResponseStringRequest
@@ -67,14 +69,14 @@ namespace BelbeVik.Common
 
         /// <summary>
         /// Static, so it is shared by every instance. It grows with each completed response,
-        /// duplicates included, and is never cleared.
+        /// duplicates included; a new fetch of a URI clears that URI from it.
         /// </summary>
         static List<String> requests = new List<String>();
 
         public void GetHttpResponseCompleted(GetHttpResponseStringResult result)
         {
-            // Only the first non-empty response per URI in the process is written to the cache.
-            // Later responses, refreshes included, are passed on but not saved.
+            // Only the first non-empty response per fetch of a URI is written to the cache; the
+            // other requests merged into the same fetch are passed on but not saved again.
             if (!requests.Contains(result.Uri))
             {
                 if (!String.IsNullOrEmpty(result.ResponseString))

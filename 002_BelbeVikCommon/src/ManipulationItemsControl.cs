@@ -398,27 +398,27 @@ namespace BelbeVik.Common
         public void FitToScreen(double width, double height, bool animate)
         {
             // The offsets below assume scaling about the centre. They subtract half the size
-            // difference because a centre origin keeps the unscaled box's centre in place.
+            // difference because a centre origin keeps the unscaled box's centre in place, so
+            // centring that box on the screen also centres the scaled canvas.
             RenderTransformOrigin = new System.Windows.Point(0.5, 0.5);
             if (animate == true)
             {
                 if (width < height)
                 {
                     // In portrait the width limits the fit: the 1280x1024 canvas scales by
-                    // width/1280, is centred horizontally around the middle origin, and the scaled
-                    // height is centred vertically. For example, with a 480x800 screen the scale
-                    // is 0.375, so Left is -400 and Top is (800-384)/2 - 224 = -16.
+                    // width/1280 and is centred both ways around the middle origin. For example,
+                    // with a 480x800 screen the scale is 0.375, so Left is -400 and Top is -112.
                     resetXKeyFrame.Value = -((1280 - width) / 2);
-                    resetYKeyFrame.Value = (height - width / 1280 * 1024) / 2 - (1024 - height);
+                    resetYKeyFrame.Value = -((1024 - height) / 2);
                     resetScaleXKeyFrame.Value = width / 1280;
                     resetScaleYKeyFrame.Value = width / 1280;
                 }
                 else
                 {
                     // In landscape the height limits the fit: the scale is height/1024 and the
-                    // scaled width is centred. For example, with an 800x480 screen the scale is
-                    // 0.46875, so Left is (800-600)/2 - 240 = -140 and Top is -272.
-                    resetXKeyFrame.Value = (width - height / 1024 * 1280) / 2 - (1280 - width) / 2;
+                    // canvas is centred the same way. For example, with an 800x480 screen the scale
+                    // is 0.46875, so Left is -240 and Top is -272.
+                    resetXKeyFrame.Value = -((1280 - width) / 2);
                     resetYKeyFrame.Value = -((1024 - height) / 2);
                     resetScaleXKeyFrame.Value = height / 1024;
                     resetScaleYKeyFrame.Value = height / 1024;
@@ -432,13 +432,13 @@ namespace BelbeVik.Common
                     var transform = RenderTransform as CompositeTransform;
                     transform.ScaleX = transform.ScaleY = width / 1280;
                     System.Windows.Controls.Canvas.SetLeft(this, -((1280 - width) / 2));
-                    System.Windows.Controls.Canvas.SetTop(this, (height - width / 1280 * 1024) / 2 - (1024 - height));
+                    System.Windows.Controls.Canvas.SetTop(this, -((1024 - height) / 2));
                 }
                 else
                 {
                     var transform = RenderTransform as CompositeTransform;
                     transform.ScaleX = transform.ScaleY = height / 1024;
-                    System.Windows.Controls.Canvas.SetLeft(this, (width - height / 1024 * 1280) / 2 - (1280 - width) / 2);
+                    System.Windows.Controls.Canvas.SetLeft(this, -((1280 - width) / 2));
                     System.Windows.Controls.Canvas.SetTop(this, -((1024 - height) / 2));
                 }
             }

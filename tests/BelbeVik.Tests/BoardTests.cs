@@ -134,6 +134,8 @@ namespace BelbeVik.Tests
 
             Session.Menu("fit to screen");
             Assert.Equal(480.0 / 1280, Transform(Board).ScaleX, 6);
+            // Scaled about its centre, the board is centred by centring its unscaled box.
+            Assert.Equal(-(1024 - ((FrameworkElement)view.FindName("RootCanvas")).ActualHeight) / 2, Canvas.GetTop(Board), 6);
 
             Device.Rotate(PageOrientation.LandscapeLeft);
             Assert.Equal(480.0 / 1024, Transform(Board).ScaleX, 6);

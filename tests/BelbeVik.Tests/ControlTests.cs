@@ -112,10 +112,10 @@ namespace BelbeVik.Tests
 
             var boardTransform = (CompositeTransform)board.RenderTransform;
             board.FitToScreen(480, 800, false);
-            Assert.Equal(new[] { 0.375, 0.375, -400, -16 }, new[] { boardTransform.ScaleX, boardTransform.ScaleY, Canvas.GetLeft(board), Canvas.GetTop(board) });
+            Assert.Equal(new[] { 0.375, 0.375, -400, -112 }, new[] { boardTransform.ScaleX, boardTransform.ScaleY, Canvas.GetLeft(board), Canvas.GetTop(board) });
             board.FitToScreen(800, 480, true);
             Device.RunUntilIdle();
-            Assert.Equal(new[] { 0.46875, 0.46875, -140, -272 }, new[] { boardTransform.ScaleX, boardTransform.ScaleY, Canvas.GetLeft(board), Canvas.GetTop(board) });
+            Assert.Equal(new[] { 0.46875, 0.46875, -240, -272 }, new[] { boardTransform.ScaleX, boardTransform.ScaleY, Canvas.GetLeft(board), Canvas.GetTop(board) });
             board.MoveHere(100, 200, 2, 4);
             Device.RunUntilIdle();
             Assert.Equal(new[] { 0.5, 0.25, -100, -200 }, new[] { boardTransform.ScaleX, boardTransform.ScaleY, Canvas.GetLeft(board), Canvas.GetTop(board) });
@@ -147,11 +147,16 @@ namespace BelbeVik.Tests
             flick(-2000);
             Assert.Equal("0 cab", page());
             Assert.Equal(0.0, flicking.ScrollPosition);
+            // A short, slow leftward flick snaps back.
+            flick(-100);
+            Assert.Equal("0 cab", page());
 
             flicking.ItemsSource = new[] { "x", "y" };
             Device.RunUntilIdle();
             Assert.Equal("0 -xy", page());
             flick(2000);
+            Assert.Equal("0 -xy", page());
+            flick(-100);
             Assert.Equal("0 -xy", page());
             Device.Drag(flicking, -300, 0);
             Assert.Equal("1 xy-", page());

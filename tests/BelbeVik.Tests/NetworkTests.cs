@@ -99,12 +99,13 @@ namespace BelbeVik.Tests
         }
 
         [Fact]
-        public void L07_HttpViewModelBase_CachesTheFirstResponse_AndServesItWithTheServerStoppedOrOffline()
+        public void L07_HttpViewModelBase_CachesEachFetchedResponse_AndServesItWithTheServerStoppedOrOffline()
         {
             Session.NewDevice();
             var viewModel = new CachingViewModel(new Border().Dispatcher);
             string uri;
             string first = null;
+            string refreshed = null;
             using (var server = new Server())
             {
                 server.Files["/feed"] = Encoding.UTF8.GetBytes("feed text");
@@ -112,19 +113,24 @@ namespace BelbeVik.Tests
                 viewModel.Get(uri, response => first = response, true);
                 Assert.True(Device.RunUntil(() => first != null, Wait));
                 Device.RunUntilIdle();
+                server.Files["/feed"] = Encoding.UTF8.GetBytes("new feed");
+                viewModel.Get(uri, response => refreshed = response, true);
+                Assert.True(Device.RunUntil(() => refreshed != null, Wait));
+                Device.RunUntilIdle();
             }
 
             Assert.Equal("feed text", first);
-            Assert.Equal("feed text", File.ReadAllText(Assert.Single(Directory.GetFiles(Session.StorePath("Cached")))));
+            Assert.Equal("new feed", refreshed);
+            Assert.Equal("new feed", File.ReadAllText(Assert.Single(Directory.GetFiles(Session.StorePath("Cached")))));
             string second = null;
             viewModel.Get(uri, response => second = response, false);
             Assert.True(Device.RunUntil(() => second != null, Wait));
-            Assert.Equal("feed text", second);
+            Assert.Equal("new feed", second);
             Device.NetworkAvailable = false;
             string offline = null;
             viewModel.Get(uri, response => offline = response, true);
             Assert.True(Device.RunUntil(() => offline != null, Wait));
-            Assert.Equal("feed text", offline);
+            Assert.Equal("new feed", offline);
         }
 
         [Fact]
@@ -150,8 +156,9 @@ namespace BelbeVik.Tests
                 server.Files["/main.xml"] = Encoding.UTF8.GetBytes("<Advert Name=\"Sketch\" ImageUrl=\"i1\" WebUrl=\"w1\" MarketplaceId=\"m1\" />");
                 server.Files["/list.xml"] = Encoding.UTF8.GetBytes("<Adverts><Advert Name=\"Notes\" ImageUrl=\"\" WebUrl=\"w2\" MarketplaceId=\"\" /><Advert Name=\"Frame\" ImageUrl=\"\" WebUrl=\"\" MarketplaceId=\"m3\" /></Adverts>");
                 server.Files["/bad.xml"] = Encoding.UTF8.GetBytes("<Advert Name=\"Broken\"");
+                server.Files["/partial.xml"] = Encoding.UTF8.GetBytes("<Adverts><Advert Name=\"Notes\" WebUrl=\"w2\" /></Adverts>");
                 // Two fetches run at once, so the good ones start only after both bad ones were handled.
-                var bad = new ApplicationAdvertsViewModel(new Border().Dispatcher, server.Url("/bad.xml"), server.Url("/bad.xml?list"));
+                var bad = new ApplicationAdvertsViewModel(new Border().Dispatcher, server.Url("/bad.xml"), server.Url("/partial.xml"));
                 var good = new ApplicationAdvertsViewModel(new Border().Dispatcher, server.Url("/main.xml"), server.Url("/list.xml"));
                 Assert.True(Device.RunUntil(() => good.MainAdvert != null && good.Adverts != null, Wait));
 

@@ -138,6 +138,13 @@ namespace System.Windows.Media.Animation
             }
             this.Dispatcher.BeginInvoke(new Action(this.RaiseCompleted));
         }
+
+        /// <summary>
+        /// Nothing to release: Begin set each final value as the target's own value, none is held.
+        /// </summary>
+        public void Stop()
+        {
+        }
     }
 
     /// <summary>
