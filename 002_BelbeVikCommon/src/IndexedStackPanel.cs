@@ -40,14 +40,17 @@ namespace BelbeVik.Common
         protected override Size MeasureOverride(Size availableSize)
         {
             var height = 0d;
+            var width = 0d;
             foreach (var child in Children)
             {
                 // Infinite height lets each child report its natural height, which arrange then
                 // uses as the row height.
                 child.Measure(new Size(availableSize.Width, Double.PositiveInfinity));
                 height += child.DesiredSize.Height;
+                width = Math.Max(width, child.DesiredSize.Width);
             }
-            return new Size(availableSize.Width, height);
+            // An unbounded width, as in a horizontal scroller, takes the widest child's.
+            return new Size(Double.IsInfinity(availableSize.Width) ? width : availableSize.Width, height);
         }
 
         protected override Size ArrangeOverride(Size finalSize)

@@ -77,20 +77,23 @@ namespace BelbeVik.Common
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            var width = availableSize.Width;
-            var height = availableSize.Height;
+            // An unbounded side, as in a horizontal stack or scroller, takes the template's own
+            // size instead, since a desired size must be finite.
+            var natural = base.MeasureOverride(availableSize);
+            var width = !double.IsInfinity(availableSize.Width) ? availableSize.Width : natural.Width;
+            var height = !double.IsInfinity(availableSize.Height) ? availableSize.Height : natural.Height;
 
             // Zero keeps the available size unscaled; NaN, the default, uses the available size
             // times the scale.
             if (ImageWidth != 0)
             {
                 // E.g. ImageWidth 200 with ImageScaleX 1.5 asks for 300.
-                width = (!double.IsNaN(ImageWidth) ? ImageWidth : availableSize.Width) * ImageScaleX;
+                width = (!double.IsNaN(ImageWidth) ? ImageWidth : width) * ImageScaleX;
             }
 
             if (ImageHeight != 0)
             {
-                height = (!double.IsNaN(ImageHeight) ? ImageHeight : availableSize.Height) * ImageScaleY;
+                height = (!double.IsNaN(ImageHeight) ? ImageHeight : height) * ImageScaleY;
             }            
 
             return new Size(width, height);

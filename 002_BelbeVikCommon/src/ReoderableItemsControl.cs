@@ -99,8 +99,17 @@ namespace BelbeVik.Common
             if (container != null)
             {
                 // The panel index starts equal to the item's position and is swapped during drags,
-                // so it can differ from Items order afterwards.
+                // so it can differ from Items order afterwards. Containers at or below that place
+                // move down one, so no two share an index.
+                foreach (var other in containers)
+                {
+                    if (IndexedStackPanel.GetIndex(other) >= this.Items.IndexOf(item))
+                    {
+                        IndexedStackPanel.SetIndex(other, IndexedStackPanel.GetIndex(other) + 1);
+                    }
+                }
                 IndexedStackPanel.SetIndex(container, this.Items.IndexOf(item));
+                container.ReorderEnabled = this.ReorderEnabled;
                 container.ManipulationStarted += container_ManipulationStarted;
                 container.ManipulationDelta += container_ManipulationDelta;
                 container.ManipulationCompleted += container_ManipulationCompleted;
@@ -118,9 +127,25 @@ namespace BelbeVik.Common
                     container.MinHeight = this.FirstItemMinHeight;
                 }
 
-                // Containers are added on every prepare and never removed, so a re-prepared
-                // container appears in the list more than once.
+                // Each prepared container is listed until it is cleared.
                 containers.Add(container);
+            }
+        }
+
+        /// <summary>
+        /// A container whose item left is unhooked and unlisted, so it takes no part in drags and
+        /// is hooked only once when prepared again.
+        /// </summary>
+        protected override void ClearContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.ClearContainerForItemOverride(element, item);
+            var container = element as ReorderableItem;
+            if (container != null)
+            {
+                container.ManipulationStarted -= container_ManipulationStarted;
+                container.ManipulationDelta -= container_ManipulationDelta;
+                container.ManipulationCompleted -= container_ManipulationCompleted;
+                containers.Remove(container);
             }
         }
 
@@ -209,12 +234,17 @@ namespace BelbeVik.Common
                     IndexedStackPanel.SetIndex(swapContainer, IndexedStackPanel.GetIndex(container));
                     IndexedStackPanel.SetIndex(container, originalIndex);
 
-                    // When the dragged container takes index 0, the minimum height moves with the
+                    // When either container takes index 0, the minimum height moves with the
                     // first slot.
                     if (originalIndex == 0)
                     {
                         swapContainer.MinHeight = 0;
                         container.MinHeight = this.FirstItemMinHeight;
+                    }
+                    else if (IndexedStackPanel.GetIndex(swapContainer) == 0)
+                    {
+                        container.MinHeight = 0;
+                        swapContainer.MinHeight = this.FirstItemMinHeight;
                     }
 
                     //Animate the swap container

@@ -170,11 +170,13 @@ namespace BelbeVik.Tests
         public void L15_ReoderableItemsControl_DragPastNeighbourSwapsIndices_AndRaisesItemsReordered()
         {
             Session.NewDevice();
+            var source = new ObservableCollection<string> { "a", "b", "c" };
             var list = new ReoderableItemsControl
             {
                 ItemsPanel = Xaml<ItemsPanelTemplate>("ItemsPanelTemplate", "<c:IndexedStackPanel />"),
                 ItemTemplate = Xaml<DataTemplate>("DataTemplate", "<Border Height=\"80\" />"),
-                ItemsSource = new[] { "a", "b", "c" },
+                FirstItemMinHeight = 50,
+                ItemsSource = source,
             };
             var reordered = new List<string>();
             list.ItemsReordered += (sender, e) => reordered.Add(e.Item1 + "<>" + e.Item2);
@@ -191,6 +193,27 @@ namespace BelbeVik.Tests
             Assert.Equal(new[] { 1, 0, 2 }, containers.Select(IndexedStackPanel.GetIndex));
             Assert.Equal(new[] { 80.0, 0, 160 }, containers.Select(c => LayoutInformation.GetLayoutSlot(c).Y));
             Assert.Equal(0.0, ((CompositeTransform)containers[0].RenderTransform).TranslateY);
+            Assert.Equal(new[] { 0.0, 50, 0 }, containers.Select(c => c.MinHeight));
+
+            // A removed item's container takes no part in later drags.
+            source.Remove("c");
+            Device.Drag(containers[0], 0, 90);
+            Assert.Equal(new[] { "a<>b" }, reordered);
+
+            // An item added later is enabled and takes its own place, the ones below move down.
+            source.Insert(1, "x");
+            var added = Session.Descendants<ReorderableItem>(list).Single(c => (string)c.Content == "x");
+            Assert.True(added.ReorderEnabled);
+            Assert.Equal(new[] { 0, 1, 2 }, new[] { containers[1], added, containers[0] }.Select(IndexedStackPanel.GetIndex));
+
+            // Items that are their own containers are hooked once when prepared again.
+            var own = new[] { new ReorderableItem { Height = 80 }, new ReorderableItem { Height = 80 } };
+            var ownList = new ReoderableItemsControl { ItemsPanel = list.ItemsPanel, ItemsSource = own, ReorderEnabled = true };
+            ownList.ItemsReordered += (sender, e) => reordered.Add("own");
+            Device.Show(ownList, 480, 800);
+            ownList.ItemsSource = own.ToList();
+            Device.Drag(own[0], 0, 50);
+            Assert.Equal(new[] { "a<>b" }, reordered);
         }
 
         [Fact]
@@ -271,6 +294,11 @@ namespace BelbeVik.Tests
             Assert.Equal(new Size(400, 200), offset.DesiredSize);
             Assert.Equal(new Rect(0, 0, 400, 200), ((RectangleGeometry)offset.Clip).Rect);
             Assert.Equal(2.0, ((CompositeTransform)root.RenderTransform).ScaleX);
+
+            // Given unbounded width, an image of no set width asks for its content's width.
+            var unbounded = new OffsetImage { ImageScaleX = 2 };
+            unbounded.Measure(new Size(double.PositiveInfinity, 100));
+            Assert.Equal(new Size(0, 100), unbounded.DesiredSize);
         }
 
         [Fact]

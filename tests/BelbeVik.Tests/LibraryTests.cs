@@ -168,13 +168,15 @@ namespace BelbeVik.Tests
 
             var stack = new IndexedStackPanel();
             var first = new Border { Height = 30 };
-            var second = new Border { Height = 20 };
+            var second = new Border { Height = 20, Width = 120 };
             stack.Children.Add(first);
             stack.Children.Add(second);
             IndexedStackPanel.SetIndex(first, 1);
             Device.Show(stack, 200, 400);
             Assert.Equal(new Rect(0, 0, 200, 20), LayoutInformation.GetLayoutSlot(second));
             Assert.Equal(new Rect(0, 20, 200, 30), LayoutInformation.GetLayoutSlot(first));
+            stack.Measure(new Size(double.PositiveInfinity, 400));
+            Assert.Equal(new Size(120, 50), stack.DesiredSize);
         }
 
         [Fact]

@@ -102,6 +102,7 @@ namespace System.Windows.Controls
 
         private readonly ItemCollection items;
         private readonly List<DependencyObject> containers = new List<DependencyObject>();
+        private readonly List<object> containerItems = new List<object>();
         private Panel itemsHost;
         private ItemContainerGenerator generator;
 
@@ -200,6 +201,10 @@ namespace System.Windows.Controls
             }
         }
 
+        protected virtual void ClearContainerForItemOverride(DependencyObject element, object item)
+        {
+        }
+
         protected virtual void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
         }
@@ -256,6 +261,7 @@ namespace System.Windows.Controls
                 container = this.GetContainerForItemOverride();
             }
             this.containers.Insert(index, container);
+            this.containerItems.Insert(index, item);
             UIElement element = container as UIElement;
             if (element != null)
             {
@@ -266,12 +272,16 @@ namespace System.Windows.Controls
 
         private void RemoveContainer(int index)
         {
-            UIElement element = this.containers[index] as UIElement;
+            DependencyObject container = this.containers[index];
+            object item = this.containerItems[index];
+            UIElement element = container as UIElement;
             this.containers.RemoveAt(index);
+            this.containerItems.RemoveAt(index);
             if (element != null)
             {
                 this.ItemsHost.Children.Remove(element);
             }
+            this.ClearContainerForItemOverride(container, item);
         }
 
         private INotifyCollectionChanged observed;
