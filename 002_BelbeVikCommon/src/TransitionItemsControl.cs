@@ -16,7 +16,7 @@ namespace BelbeVik.Common
 
         public static readonly DependencyProperty TickProperty = DependencyProperty.Register("Tick", typeof(int), typeof(TransitionItemsControl), new PropertyMetadata(0));
         public static readonly DependencyProperty IntervalProperty = DependencyProperty.Register("Interval", typeof(TimeSpan), typeof(TransitionItemsControl), new PropertyMetadata(TimeSpan.FromSeconds(7), new PropertyChangedCallback(Interval_Changed)));
-        public static readonly DependencyProperty StartDelayProperty = DependencyProperty.Register("StartDelay", typeof(TimeSpan), typeof(TransitionItemsControl), new PropertyMetadata(TimeSpan.FromSeconds(3)));
+        public static readonly DependencyProperty StartDelayProperty = DependencyProperty.Register("StartDelay", typeof(TimeSpan), typeof(TransitionItemsControl), new PropertyMetadata(TimeSpan.FromSeconds(3), new PropertyChangedCallback(StartDelay_Changed)));
         public static readonly DependencyProperty CurrentItemProperty = DependencyProperty.Register("CurrentItem", typeof(object), typeof(TransitionItemsControl), new PropertyMetadata(null));
 
         public int Tick
@@ -41,11 +41,20 @@ namespace BelbeVik.Common
             timer.Interval = StartDelay;
             timer.Tick += new System.EventHandler(timer_Tick);
             Loaded += new RoutedEventHandler(TransitionItemsControl_Loaded);
+            Unloaded += new RoutedEventHandler(TransitionItemsControl_Unloaded);
         }
 
         void TransitionItemsControl_Loaded(object sender, RoutedEventArgs e)
         {
             Next();
+        }
+
+        /// <summary>
+        /// The slideshow pauses while the control is out of the tree; Loaded starts it again.
+        /// </summary>
+        void TransitionItemsControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            timer.Stop();
         }
 
         void timer_Tick(object sender, System.EventArgs e)
@@ -176,6 +185,16 @@ namespace BelbeVik.Common
         {
             get { return (TimeSpan)GetValue(StartDelayProperty); }
             set { SetValue(StartDelayProperty, value); }
+        }
+
+        private static void StartDelay_Changed(DependencyObject obj, DependencyPropertyChangedEventArgs args)
+        {
+            TransitionItemsControl control = obj as TransitionItemsControl;
+            // Only the wait before the first item uses it.
+            if (control.CurrentItem == null)
+            {
+                control.timer.Interval = (TimeSpan)args.NewValue;
+            }
         }
 
         public object CurrentItem

@@ -254,6 +254,14 @@ namespace BelbeVik.Tests
             tap(back, 80);
             Assert.Equal("b", forward.CurrentItem);
             Assert.Equal("c", back.CurrentItem);
+
+            // Out of the tree the slideshow pauses; back in, it goes on.
+            panel.Children.Remove(slideshow);
+            Device.RunUntilIdle();
+            object paused = slideshow.CurrentItem;
+            Assert.False(Device.RunUntil(() => slideshow.CurrentItem != paused, TimeSpan.FromMilliseconds(300)));
+            panel.Children.Add(slideshow);
+            Assert.True(Device.RunUntil(() => slideshow.CurrentItem != paused, TimeSpan.FromSeconds(1)));
         }
 
         [Fact]

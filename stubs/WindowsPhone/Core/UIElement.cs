@@ -196,10 +196,16 @@ namespace System.Windows
 
         internal void MarkUnloaded()
         {
+            bool wasLoaded = this.IsLoadedFlag;
             this.IsLoadedFlag = false;
             foreach (UIElement child in this.VisualChildren)
             {
                 child.MarkUnloaded();
+            }
+            FrameworkElement frameworkElement = this as FrameworkElement;
+            if (wasLoaded && frameworkElement != null)
+            {
+                frameworkElement.RaiseUnloaded();
             }
         }
 
@@ -279,7 +285,7 @@ namespace System.Windows
     }
 
     /// <summary>
-    /// An element with size properties, data context, names, resources and Loaded/SizeChanged.
+    /// An element with size properties, data context, names, resources and Loaded/Unloaded/SizeChanged.
     /// </summary>
     public class FrameworkElement : UIElement
     {
@@ -302,6 +308,8 @@ namespace System.Windows
         }
 
         public event RoutedEventHandler Loaded;
+
+        public event RoutedEventHandler Unloaded;
 
         public event SizeChangedEventHandler SizeChanged;
 
@@ -512,6 +520,14 @@ namespace System.Windows
             if (this.Loaded != null)
             {
                 this.Loaded(this, new RoutedEventArgs());
+            }
+        }
+
+        internal void RaiseUnloaded()
+        {
+            if (this.Unloaded != null)
+            {
+                this.Unloaded(this, new RoutedEventArgs());
             }
         }
 
