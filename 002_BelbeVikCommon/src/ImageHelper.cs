@@ -98,10 +98,12 @@ namespace BelbeVik.Common
                     {
                         IsolatedStorageHelper.ApplicationStorage.CreateDirectory("Images");
                     }
-                    IsolatedStorageHelper.SaveFileStreamToIsolatedStorage(filename, stream, HandleFileSaved);
+                    // Saved or not, the file leaves the in-progress list.
+                    IsolatedStorageHelper.SaveFileStreamToIsolatedStorage(filename, stream, savedFilename => HandleFileSaved(filename));
                 }
                 catch (Exception)
                 {
+                    CachingImagesInProgress.Remove(filename);
                 }
             }, null);
         }

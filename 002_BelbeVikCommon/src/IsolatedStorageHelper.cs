@@ -78,12 +78,12 @@ namespace BelbeVik.Common
                         contents = reader.ReadToEnd();
                     }
                     isolatedStorageFileStream.Close();
-                    filenameAndCallback.Contents = contents;
-                    // The result is set only after a successful read. If the file is missing or
-                    // the read throws, Result stays null and the callback is never invoked.
-                    e.Result = filenameAndCallback;
                 }
                 catch (Exception) { }
+                // A read that throws gives empty contents. If the file is missing, Result stays
+                // null and the callback is never invoked.
+                filenameAndCallback.Contents = contents;
+                e.Result = filenameAndCallback;
             }
         }
 
@@ -165,8 +165,8 @@ namespace BelbeVik.Common
                 // The quota is refreshed before the callback runs, so the callback sees the usage
                 // figure after the write.
                 SettingsViewModel.Instance.RefreshQuota();
-                // Call the Delegate
-                callback.Invoke(args.Result.ToString());
+                // Call the Delegate: the filename once saved, null when nothing was written.
+                callback.Invoke(args.Result as string);
                 ProcessNextFileAction(filename);
             };
 
@@ -222,6 +222,7 @@ namespace BelbeVik.Common
             SaveFileStreamToIsolatedStorageRequest data = e.Argument as SaveFileStreamToIsolatedStorageRequest;
             if (data.Stream != null)
             {
+                IsolatedStorageFileStream fileStreamWrite = null;
                 try
                 {
                     if (e.Cancel == false)
@@ -229,7 +230,7 @@ namespace BelbeVik.Common
                         // FileMode.Create truncates any existing file, so the saved file holds
                         // only the bytes read from the stream. FileShare.None keeps other openers
                         // out during the copy.
-                        IsolatedStorageFileStream fileStreamWrite = ApplicationStorage.OpenFile(data.Filename, FileMode.Create, FileAccess.Write, FileShare.None);
+                        fileStreamWrite = ApplicationStorage.OpenFile(data.Filename, FileMode.Create, FileAccess.Write, FileShare.None);
 
                         int readCount = 0;
                         do
@@ -247,12 +248,21 @@ namespace BelbeVik.Common
                         while (readCount > 0);
                         data.Stream.Close();
                         fileStreamWrite.Close();
+                        // The result is set only when the copy finished, so the callback
+                        // receives the filename only when the write succeeded.
+                        e.Result = data.Filename;
                     }
                 }
                 catch (Exception) { }
-                // The result is set only when a stream was given. It is set even if the copy
-                // threw, so the callback receives the filename whether or not the write succeeded.
-                e.Result = data.Filename;
+                finally
+                {
+                    // Closed here too when the copy threw, so the file is not left locked.
+                    data.Stream.Close();
+                    if (fileStreamWrite != null)
+                    {
+                        fileStreamWrite.Close();
+                    }
+                }
             }
         }
 

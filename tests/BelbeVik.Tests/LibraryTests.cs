@@ -51,6 +51,18 @@ namespace BelbeVik.Tests
             IsolatedStorageHelper.DeleteFileFromIsolatedStorage("Cached\\a.txt");
             Device.RunUntilIdle();
             Assert.False(IsolatedStorageHelper.FileExists("Cached\\a.txt"));
+
+            // A save with no stream, or whose stream fails to read, reports no filename, and the
+            // next request for the file still runs.
+            var failing = new MemoryStream(new byte[] { 1 });
+            failing.Close();
+            var results = new List<string>();
+            IsolatedStorageHelper.SaveFileStreamToIsolatedStorage("Cached\\b.bin", null, results.Add);
+            IsolatedStorageHelper.SaveFileStreamToIsolatedStorage("Cached\\b.bin", failing, results.Add);
+            IsolatedStorageHelper.SaveFileStreamToIsolatedStorage("Cached\\b.bin", new MemoryStream(new byte[] { 4, 5 }), results.Add);
+            Assert.True(Device.RunUntil(() => results.Count == 3, Wait));
+            Assert.Equal(new[] { null, null, "Cached\\b.bin" }, results);
+            Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(Session.StorePath("Cached\\b.bin")));
         }
 
         [Fact]
