@@ -88,7 +88,28 @@ namespace BelbeVik.Common
                     // is not queued again, and its callback fires with the current response.
                     requestQueue.Remove(url);
 
-                    var request = HttpWebRequest.Create(url);
+                    WebRequest request;
+                    try
+                    {
+                        request = HttpWebRequest.Create(url);
+                    }
+                    catch (System.Exception)
+                    {
+                        // A uri that cannot be requested releases its waiters with an empty
+                        // string, as a failed response does, and frees its slot.
+                        dispatchers[url].BeginInvoke(() =>
+                        {
+                            foreach (GetHttpResponseStringRequest request1 in requests[url])
+                            {
+                                request1.Callback(new GetHttpResponseStringResult(request1, string.Empty));
+                            }
+
+                            requests.Remove(url);
+                            count--;
+                            ProcessNextRequest();
+                        });
+                        return;
+                    }
                     request.BeginGetResponse(new AsyncCallback((result) =>
                     {
                         string requestUrl = result.AsyncState.ToString();
@@ -96,7 +117,7 @@ namespace BelbeVik.Common
                         // On failure the callbacks still run, with an empty string, so waiters are
                         // always released and the slot is freed.
                         string responseString = string.Empty;
-                        StreamReader streamReader;
+                        StreamReader streamReader = null;
 
                         try
                         {
@@ -121,6 +142,14 @@ namespace BelbeVik.Common
                             {
                                 MessageBox.Show(ex.ToString());
                             });
+                        }
+                        finally
+                        {
+                            // Closing the reader closes the response stream and frees the connection.
+                            if (streamReader != null)
+                            {
+                                streamReader.Close();
+                            }
                         }
 
                         if (requests.ContainsKey(requestUrl))

@@ -76,8 +76,9 @@ namespace BelbeVik.Tests
                     server.Files["/" + name] = Encoding.UTF8.GetBytes(name);
                 }
                 string unreachable = string.Format("http://127.0.0.1:{0}/closed", FreePort());
-                // The requests for a come while its fetch is in flight; b then takes the second slot.
-                foreach (string uri in new[] { server.Url("/a"), server.Url("/a"), server.Url("/a"), server.Url("/b"), server.Url("/c"), unreachable })
+                // Two that cannot be requested free their slots; the requests for a come while its
+                // fetch is in flight; b then takes the second slot.
+                foreach (string uri in new[] { "ads/a", "ads/b", server.Url("/a"), server.Url("/a"), server.Url("/a"), server.Url("/b"), server.Url("/c"), unreachable })
                 {
                     HttpHelper.GetHttpResponseString(uri, new GetHttpResponseStringRequest
                     {
@@ -90,8 +91,8 @@ namespace BelbeVik.Tests
                     }, new Border().Dispatcher, false);
                 }
 
-                Assert.True(Device.RunUntil(() => answers.Count == 6, Wait));
-                Assert.Equal(new[] { "", "a", "a", "a", "b", "c" }, answers.OrderBy(a => a, StringComparer.Ordinal).ToArray());
+                Assert.True(Device.RunUntil(() => answers.Count == 8, Wait));
+                Assert.Equal(new[] { "", "", "", "a", "a", "a", "b", "c" }, answers.OrderBy(a => a, StringComparer.Ordinal).ToArray());
                 Assert.Equal(new[] { "/a", "/b", "/c" }, server.Requests.OrderBy(r => r, StringComparer.Ordinal).ToArray());
                 Assert.Equal(2, server.MostAtOnce);
                 Assert.All(threads, thread => Assert.Equal(uiThread, thread));
