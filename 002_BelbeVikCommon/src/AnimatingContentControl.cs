@@ -83,15 +83,18 @@ namespace BelbeVik.Common
             Animate();
         }
 
+        /// <summary>
+        /// One generator for every control, so controls animated at the same moment still get
+        /// different origins and zoom directions.
+        /// </summary>
+        private static Random rnd = new Random();
+
         private void Animate()
         {
             // Resetting first means the next state change starts from the unscaled look, even when
             // the same state repeats.
             VisualStateManager.GoToState(this, "Reset", true);
 
-            // A time-seeded Random made on each call can return the same values for calls made
-            // close together.
-            Random rnd = new Random();
             // Both coordinates are in 0..1, a relative point within the control.
             ScaleOrigin = new Point(rnd.NextDouble(), rnd.NextDouble());
 

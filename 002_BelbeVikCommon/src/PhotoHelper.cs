@@ -48,9 +48,7 @@ namespace BelbeVik.Common
 
                 if (full)
                 {
-                    // OpenOrCreate does not truncate, so a smaller new JPEG over an older, larger
-                    // file leaves old bytes at the end.
-                    var isoFileStream = iso.OpenFile(string.Format(FullNameFormat, id), FileMode.OpenOrCreate);
+                    var isoFileStream = iso.OpenFile(string.Format(FullNameFormat, id), FileMode.Create);
                     bmp.SaveJpeg(isoFileStream, bmpSource.PixelWidth, bmpSource.PixelHeight, 0, 100);
                     isoFileStream.Close();
                 }
@@ -58,7 +56,7 @@ namespace BelbeVik.Common
                 if (background)
                 {
 
-                    var isoFileStream = iso.OpenFile(string.Format(BackgroundNameFormat, id), FileMode.OpenOrCreate);
+                    var isoFileStream = iso.OpenFile(string.Format(BackgroundNameFormat, id), FileMode.Create);
                     int height = 600;
                     // Fixed 600 px height with width kept in proportion, e.g. 1600x1200 becomes
                     // 800x600.
@@ -95,7 +93,7 @@ namespace BelbeVik.Common
                         }
                     }
 
-                    var isoFileStream = iso.OpenFile(string.Format(GrayBackgroundNameFormat, id), FileMode.OpenOrCreate);
+                    var isoFileStream = iso.OpenFile(string.Format(GrayBackgroundNameFormat, id), FileMode.Create);
                     int height = 600;
                     int width = (int)((double)height / (double)bmpSource.PixelHeight * bmpSource.PixelWidth);
                     gray.SaveJpeg(isoFileStream, width, height, 0, 75);
@@ -104,7 +102,7 @@ namespace BelbeVik.Common
 
                 if (headline)
                 {
-                    var isoFileStream = iso.OpenFile(string.Format(HeadlineNameFormat, id), FileMode.OpenOrCreate);
+                    var isoFileStream = iso.OpenFile(string.Format(HeadlineNameFormat, id), FileMode.Create);
                     int width = 400;
                     // Fixed 400 px width with height in proportion, e.g. 1600x1200 becomes
                     // 400x300.
@@ -115,7 +113,7 @@ namespace BelbeVik.Common
 
                 if (largeThumbnail)
                 {
-                    var isoFileStream = iso.OpenFile(string.Format(LargeThumbnailNameFormat, id), FileMode.OpenOrCreate);
+                    var isoFileStream = iso.OpenFile(string.Format(LargeThumbnailNameFormat, id), FileMode.Create);
                     int width = 250;
                     int height = (int)((double)bmpSource.PixelHeight / (double)bmpSource.PixelWidth * width);
                     // Thumbnails use quality 60, below the 75 used for the larger sizes, trading
@@ -126,7 +124,7 @@ namespace BelbeVik.Common
 
                 if (smallThumbnail)
                 {
-                    var isoFileStream = iso.OpenFile(string.Format(SmallThumbnailNameFormat, id), FileMode.OpenOrCreate);
+                    var isoFileStream = iso.OpenFile(string.Format(SmallThumbnailNameFormat, id), FileMode.Create);
                     int width = 150;
                     int height = (int)((double)bmpSource.PixelHeight / (double)bmpSource.PixelWidth * width);
                     bmp.SaveJpeg(isoFileStream, width, height, 0, 60);

@@ -52,10 +52,10 @@ namespace BelbeVik.Common
 
             foreach (UIElement child in this.Children)
             {
-                // The ">=" test wraps even when a child would fit exactly. With a 300 wide panel
-                // and 100 wide children, only two fit per row. The first child also wraps if the
-                // panel is narrower than one slot.
-                if (x + width >= size.Width)
+                // A child that would fit exactly stays on the row: a 300 wide panel holds three
+                // 100 wide children. The first child also wraps if the panel is narrower than one
+                // slot.
+                if (x + width > size.Width)
                 {
                     x = 0;
                     y += lineHeight;
