@@ -101,14 +101,15 @@ namespace BelbeVik.Common
                 // The panel index starts equal to the item's position and is swapped during drags,
                 // so it can differ from Items order afterwards. Containers at or below that place
                 // move down one, so no two share an index.
+                int index = this.Items.IndexOf(item);
                 foreach (var other in containers)
                 {
-                    if (IndexedStackPanel.GetIndex(other) >= this.Items.IndexOf(item))
+                    if (IndexedStackPanel.GetIndex(other) >= index)
                     {
                         IndexedStackPanel.SetIndex(other, IndexedStackPanel.GetIndex(other) + 1);
                     }
                 }
-                IndexedStackPanel.SetIndex(container, this.Items.IndexOf(item));
+                IndexedStackPanel.SetIndex(container, index);
                 container.ReorderEnabled = this.ReorderEnabled;
                 container.ManipulationStarted += container_ManipulationStarted;
                 container.ManipulationDelta += container_ManipulationDelta;
