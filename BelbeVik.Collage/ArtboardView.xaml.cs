@@ -75,7 +75,7 @@ namespace BelbeVik.Collage
                 {
                     id = NavigationContext.QueryString["id"];
                 }
-                ViewModel = (ViewModel = new ArtboardViewModel(id)) as ArtboardViewModel;
+                ViewModel = new ArtboardViewModel(id);
             }
 
             //Fit the artboard to the screen
@@ -155,8 +155,8 @@ namespace BelbeVik.Collage
             CompositionTarget.Rendering -= Export_Rendering;
 
             WriteableBitmap img = new WriteableBitmap(Artboard, null);
-            Stream str = GetBase64Jpg(img);
-            PicturesHelper.SavePicture(Guid.NewGuid().ToString(), str);
+            Stream jpegStream = GetJpegStream(img);
+            PicturesHelper.SavePicture(Guid.NewGuid().ToString(), jpegStream);
             MessageBox.Show("You picture has been exported to the 'Saved Pictures' library.", "Collage", MessageBoxButton.OK);
 
             WaitBorder.Visibility = Visibility.Collapsed;
@@ -166,7 +166,7 @@ namespace BelbeVik.Collage
         /// <summary>
         /// Converts the bitmap's packed pixels into a full-quality JPEG stream using FluxJpeg.
         /// </summary>
-        private static Stream GetBase64Jpg(WriteableBitmap bitmap)
+        private static Stream GetJpegStream(WriteableBitmap bitmap)
         {
             int w = bitmap.PixelWidth;
             int h = bitmap.PixelHeight;
@@ -331,11 +331,11 @@ namespace BelbeVik.Collage
             // previous one.
             using (var stream = fs.OpenFile(string.Format(@"\Images\{0}_largeThumbnail.jpg", (ViewModel as ArtboardViewModel).Id), FileMode.Create))
             {
-                int one = 250;
+                int width = 250;
                 // Height is 80% of width: 250 wide gives 200 high.
-                int two = (int)(0.8 * one);
+                int height = (int)(0.8 * width);
                 // Arguments are width, height, orientation and JPEG quality 60.
-                bitmap.SaveJpeg(stream, one, two, 0, 60);
+                bitmap.SaveJpeg(stream, width, height, 0, 60);
                 stream.Close();
             }
 

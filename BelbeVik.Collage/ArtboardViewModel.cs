@@ -352,8 +352,6 @@ namespace BelbeVik.Collage
             {
 				this.Items.Remove(item);
             }
-
-			var photoItem = item as Picture;
         }
     }
 }
