@@ -60,16 +60,16 @@ namespace BelbeVik.Common
             {
                 try
                 {
-                    var x = XDocument.Parse(result.ResponseString);
+                    var doc = XDocument.Parse(result.ResponseString);
                     // Expects a root "Advert" element with Name, ImageUrl, WebUrl and
                     // MarketplaceId attributes. If any is missing, the exception is swallowed
                     // below and MainAdvert keeps its previous value.
                     MainAdvert = new ApplicationAdvert
                     {
-                        Name = x.Element("Advert").Attribute("Name").Value,
-                        ImageUrl = x.Element("Advert").Attribute("ImageUrl").Value,
-                        WebUrl = x.Element("Advert").Attribute("WebUrl").Value,
-                        MarketplaceId = x.Element("Advert").Attribute("MarketplaceId").Value
+                        Name = doc.Element("Advert").Attribute("Name").Value,
+                        ImageUrl = doc.Element("Advert").Attribute("ImageUrl").Value,
+                        WebUrl = doc.Element("Advert").Attribute("WebUrl").Value,
+                        MarketplaceId = doc.Element("Advert").Attribute("MarketplaceId").Value
                     };
                 }
                 catch (Exception)
@@ -84,11 +84,11 @@ namespace BelbeVik.Common
             {
                 try
                 {
-                    var x = XDocument.Parse(result.ResponseString);
+                    var doc = XDocument.Parse(result.ResponseString);
                     // Descendants() takes nested elements at any depth, not just direct children.
                     // The list is built here inside the try, so an element lacking an attribute
                     // leaves Adverts unchanged instead of failing when a binding enumerates it.
-                    Adverts = (from advert in x.Element("Adverts").Descendants()
+                    Adverts = (from advert in doc.Element("Adverts").Descendants()
                               select new ApplicationAdvert
                               {
                                   Name = advert.Attribute("Name").Value,

@@ -48,15 +48,15 @@ namespace BelbeVik.Common
             {
                 // Vertical: columns = round(sqrt(n)), rows = ceil(n / columns); e.g. 7 children
                 // gives 3 columns and 3 rows.
-                width = (int)Math.Round(Math.Sqrt((double)Children.Count));
-                height = (int)Math.Ceiling((double)Children.Count / (double)width);
+                width = (int)Math.Round(Math.Sqrt(Children.Count));
+                height = (int)Math.Ceiling((double)Children.Count / width);
             }
             else 
             {
                 // Horizontal: rows = floor(sqrt(n)), columns = ceil(n / rows); with no children
                 // this divides by zero, but the block below is skipped.
-                height = (int)Math.Floor(Math.Sqrt((double)Children.Count));
-                width = (int)Math.Ceiling((double)Children.Count / (double)height);
+                height = (int)Math.Floor(Math.Sqrt(Children.Count));
+                width = (int)Math.Ceiling((double)Children.Count / height);
             }
 
             if (this.Children.Count > 0)

@@ -99,9 +99,9 @@ namespace BelbeVik.Common
                         // string, as a failed response does, and frees its slot.
                         dispatchers[url].BeginInvoke(() =>
                         {
-                            foreach (GetHttpResponseStringRequest request1 in requests[url])
+                            foreach (GetHttpResponseStringRequest waitingRequest in requests[url])
                             {
-                                request1.Callback(new GetHttpResponseStringResult(request1, string.Empty));
+                                waitingRequest.Callback(new GetHttpResponseStringResult(waitingRequest, string.Empty));
                             }
 
                             requests.Remove(url);
@@ -121,7 +121,6 @@ namespace BelbeVik.Common
 
                         try
                         {
-                            streamReader = null;
                             var response = request.EndGetResponse(result);
                             streamReader = new StreamReader(response.GetResponseStream());
                             responseString = streamReader.ReadToEnd();
@@ -160,9 +159,9 @@ namespace BelbeVik.Common
                             // queued uri.
                             dispatchers[url].BeginInvoke(() =>
                             {
-                                foreach (GetHttpResponseStringRequest request1 in requests[requestUrl])
+                                foreach (GetHttpResponseStringRequest waitingRequest in requests[requestUrl])
                                 {
-                                    request1.Callback(new GetHttpResponseStringResult(request1, responseString));
+                                    waitingRequest.Callback(new GetHttpResponseStringResult(waitingRequest, responseString));
                                 }
 
                                 requests.Remove(requestUrl);

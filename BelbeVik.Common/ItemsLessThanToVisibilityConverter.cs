@@ -21,19 +21,19 @@ namespace BelbeVik.Common
             {
                 // The parameter must be set and parse as an int. A null or non-numeric parameter
                 // throws here, outside the try.
-                var count = Int32.Parse(parameter.ToString());
+                var threshold = Int32.Parse(parameter.ToString());
                 var enumerator = list.GetEnumerator();
-                int i = 0;
+                int items = 0;
                 try
                 {
                     // Enumerators that throw NotSupportedException from Reset, such as C# iterator
                     // blocks, end in Collapsed.
                     enumerator.Reset();
                     while (enumerator.MoveNext())
-                        i++;
+                        items++;
 
 
-                    if (i < count)
+                    if (items < threshold)
                         return Visibility.Visible;
                 }
                 catch (NotSupportedException)

@@ -29,9 +29,9 @@ namespace BelbeVik.Common
         /// </summary>
         private static void IsSelected_Changed(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            var theClass = obj as ManipulationContentControl;
-            theClass.UpdateVisualState();
-            theClass.RaiseIsSelectedChanged();
+            var manipulationContentControl = obj as ManipulationContentControl;
+            manipulationContentControl.UpdateVisualState();
+            manipulationContentControl.RaiseIsSelectedChanged();
         }
 
         public static readonly DependencyProperty ZIndexProperty =

@@ -202,11 +202,11 @@ namespace BelbeVik.Common
                 }
 
                 var gl = GestureService.GetGestureListener(manipulationContentControl);
-                gl.PinchStarted += ManipulationContentPresenter_PinchStarted;
-                gl.PinchDelta += ManipulationContentPresenter_PinchDelta;
+                gl.PinchStarted += ManipulationContentControl_PinchStarted;
+                gl.PinchDelta += ManipulationContentControl_PinchDelta;
                 gl.PinchCompleted += gl_PinchCompleted;
 
-                gl.DragDelta += ManipulationContentPresenter_DragDelta;
+                gl.DragDelta += ManipulationContentControl_DragDelta;
                 gl.DragCompleted += gl_DragCompleted;
                 gl.Tap += gl_Tap;
                 gl.GestureBegin += gl_GestureBegin;
@@ -277,7 +277,7 @@ namespace BelbeVik.Common
             }
         }
 
-        void ManipulationContentPresenter_PinchStarted(object sender, PinchStartedGestureEventArgs e)
+        void ManipulationContentControl_PinchStarted(object sender, PinchStartedGestureEventArgs e)
         {
             if (e.Handled == false)
             {
@@ -291,7 +291,7 @@ namespace BelbeVik.Common
             }
         }
 
-        void ManipulationContentPresenter_DragDelta(object sender, DragDeltaGestureEventArgs e)
+        void ManipulationContentControl_DragDelta(object sender, DragDeltaGestureEventArgs e)
         {
             if (e.Handled == false)
             {
@@ -307,7 +307,7 @@ namespace BelbeVik.Common
             }
         }
 
-        void ManipulationContentPresenter_PinchDelta(object sender, PinchGestureEventArgs e)
+        void ManipulationContentControl_PinchDelta(object sender, PinchGestureEventArgs e)
         {
             if (e.Handled == false)
             {

@@ -60,7 +60,7 @@ namespace BelbeVik.Common
                     int height = 600;
                     // Fixed 600 px height with width kept in proportion, e.g. 1600x1200 becomes
                     // 800x600.
-                    int width = (int)((double)height / (double)bmpSource.PixelHeight * bmpSource.PixelWidth);
+                    int width = (int)((double)height / bmpSource.PixelHeight * bmpSource.PixelWidth);
                     bmp.SaveJpeg(isoFileStream, width, height, 0, 75);
                     isoFileStream.Close();
                 }
@@ -95,7 +95,7 @@ namespace BelbeVik.Common
 
                     var isoFileStream = iso.OpenFile(string.Format(GrayBackgroundNameFormat, id), FileMode.Create);
                     int height = 600;
-                    int width = (int)((double)height / (double)bmpSource.PixelHeight * bmpSource.PixelWidth);
+                    int width = (int)((double)height / bmpSource.PixelHeight * bmpSource.PixelWidth);
                     gray.SaveJpeg(isoFileStream, width, height, 0, 75);
                     isoFileStream.Close();
                 }
@@ -106,7 +106,7 @@ namespace BelbeVik.Common
                     int width = 400;
                     // Fixed 400 px width with height in proportion, e.g. 1600x1200 becomes
                     // 400x300.
-                    int height = (int)((double)bmpSource.PixelHeight / (double)bmpSource.PixelWidth * width);
+                    int height = (int)((double)bmpSource.PixelHeight / bmpSource.PixelWidth * width);
                     bmp.SaveJpeg(isoFileStream, width, height, 0, 75);
                     isoFileStream.Close();
                 }
@@ -115,7 +115,7 @@ namespace BelbeVik.Common
                 {
                     var isoFileStream = iso.OpenFile(string.Format(LargeThumbnailNameFormat, id), FileMode.Create);
                     int width = 250;
-                    int height = (int)((double)bmpSource.PixelHeight / (double)bmpSource.PixelWidth * width);
+                    int height = (int)((double)bmpSource.PixelHeight / bmpSource.PixelWidth * width);
                     // Thumbnails use quality 60, below the 75 used for the larger sizes, trading
                     // detail for size.
                     bmp.SaveJpeg(isoFileStream, width, height, 0, 60);
@@ -126,7 +126,7 @@ namespace BelbeVik.Common
                 {
                     var isoFileStream = iso.OpenFile(string.Format(SmallThumbnailNameFormat, id), FileMode.Create);
                     int width = 150;
-                    int height = (int)((double)bmpSource.PixelHeight / (double)bmpSource.PixelWidth * width);
+                    int height = (int)((double)bmpSource.PixelHeight / bmpSource.PixelWidth * width);
                     bmp.SaveJpeg(isoFileStream, width, height, 0, 60);
                     isoFileStream.Close();
                 }

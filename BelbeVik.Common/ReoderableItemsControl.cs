@@ -70,9 +70,9 @@ namespace BelbeVik.Common
         /// </summary>
         private static void ReorderEnabled_Changed(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
-            var _this = (obj as ReoderableItemsControl);
-            _this.UpdateContainerStates();
-            _this.RaiseReorderEnabledChanged();
+            var control = obj as ReoderableItemsControl;
+            control.UpdateContainerStates();
+            control.RaiseReorderEnabledChanged();
         }
 
         public event EventHandler ReorderEnabledChanged;
