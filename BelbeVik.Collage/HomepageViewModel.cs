@@ -170,7 +170,7 @@ namespace BelbeVik.Collage
                 {
                     var doc = XDocument.Parse(xml);
 
-                    var ids = doc.Element("Pictures").Elements("Picture").Select(id => id.Attribute("Id").Value).ToArray();
+                    var ids = doc.Element("Pictures").Elements("Picture").Select(picture => picture.Attribute("Id").Value).ToArray();
 
 					foreach (var id in ids)
 					{
