@@ -46,12 +46,13 @@ namespace BelbeVik.Tests
         }
 
         /// <summary>
-        /// Ends the last app as its process would end: its requests done, the device and the statics reset.
+        /// Ends the last app as its process would end: its requests and background work done, the device and the statics reset.
         /// </summary>
         private static void End()
         {
             var requestsInProgress = typeof(HttpHelper).GetField("count", BindingFlags.Static | BindingFlags.NonPublic);
             Device.RunUntil(() => (int)requestsInProgress.GetValue(null) == 0, TimeSpan.FromSeconds(10));
+            Device.RunUntilIdle();
             Device.Reset();
             ResetStatics();
             // Pumping once makes the test's thread the phone's UI thread.
